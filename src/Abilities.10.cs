@@ -264,7 +264,7 @@ namespace ObleDor
         /// count.
         /// </summary>
         private static int DamageEnemiesAround(Player player, Vector3 center, float radius,
-                                               System.Action<HitData> setDamage, float pushForce, string[] perTargetVfx)
+                                               System.Action<HitData> setDamage, float pushForce, params string[] perTargetVfx)
         {
             int hit = 0;
             foreach (Character target in EnemiesAround(center, radius))

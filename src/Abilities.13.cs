@@ -10,11 +10,6 @@ namespace ObleDor
 {
     public static partial class Abilities
     {
-        /// <summary>
-        /// Keyed by string, with a float as the value. Nothing in this file reads or writes it; the
-        /// static constructor leaves it empty.
-        /// </summary>
-        public static Dictionary<string, float> CooldownEnd = new Dictionary<string, float>();
         // ---- Mage spell database ----
         static Abilities()
         {

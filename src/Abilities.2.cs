@@ -440,8 +440,6 @@ namespace ObleDor
 
         // --- shared ---
 
-        private static Player LP { get { return Player.m_localPlayer; } }
-
         private static int Adj(int baseValue, string element)
         {
             // The result is never below 1, so a zero or negative damage multiplier still leaves a

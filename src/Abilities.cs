@@ -519,7 +519,6 @@ namespace ObleDor
         static readonly List<Character> Minions = new List<Character>();
         static readonly List<Character> ArmyMinions = new List<Character>();
 
-        enum AscendantPath { Redbeard, Goldenbeard, Frostbeard, Firebeard, Thunderbeard, TheHost, TheStormchosen, TheSpiritlord, TheFavored, OneEye, TheFettered, NineLivesChampion, TheGiantSlayer, StormChampion, FirstSpearman, PaleRider, TheBeastbound, Godbitten }
         static readonly Dictionary<string, AscendantPath> AscendantPaths = new Dictionary<string, AscendantPath>();
         /// <summary>
         /// Expanded rosters are cached under a string key, so building the key must separate every

@@ -261,7 +261,7 @@ namespace ObleDor
                     },
                 },
             },
-            [PlayerClass.Knight] = new[]
+            [PlayerClass.Berserker] = new[]
             {
                 new BranchDef
                 {
@@ -471,7 +471,7 @@ namespace ObleDor
                     },
                 },
             },
-            [PlayerClass.Shaman] = new[]
+            [PlayerClass.Necromancer] = new[]
             {
                 new BranchDef
                 {
@@ -891,7 +891,7 @@ namespace ObleDor
                     },
                 },
             },
-            [PlayerClass.Valkyrie] = new[]
+            [PlayerClass.Einherjar] = new[]
             {
                 new BranchDef
                 {

@@ -351,7 +351,7 @@ namespace ObleDor
             // With restrictions set to None no affinity line is shown, though the class line still
             // is.
             if (player == null || ClassiPlugin.EquipmentRestrictions == null
-                || ClassiPlugin.EquipmentRestrictions.Value == EquipmentRestriction.None)
+                || ClassiPlugin.EquipmentRestrictions.Value == EquipmentRestrictionMode.Off)
             {
                 return null;
             }

@@ -155,7 +155,7 @@ namespace ObleDor
         /// </summary>
         public static bool TryStart(Player player)
         {
-            if (player == null || player.IsDead() || ClassSystem.GetClass(player) == PlayerClass.Unselected)
+            if (player == null || player.IsDead() || ClassSystem.GetClass(player) == PlayerClass.None)
                 return false;
             if (_active != null)
             {

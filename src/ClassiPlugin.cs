@@ -187,7 +187,7 @@ namespace ObleDor
             if (ClassGUI.IsOpen) { ClassGUI.UpdateController(); return; }
             // Players without a class get no hotkeys unless the training hall is active, and
             // nothing fires while vanilla UI has focus.
-            if ((ClassSystem.GetClass(local) == ClassType.None && !TrainingHall.IsActive) || IsAnyUiOpen()) return;
+            if ((ClassSystem.GetClass(local) == PlayerClass.None && !TrainingHall.IsActive) || IsAnyUiOpen()) return;
             // Inside the training hall the talent key opens the class panel instead of the talent
             // panel.
             if (TrainingHall.IsActive && Input.GetKeyDown(KeyTalents.Value)) { ClassGUI.Open(); return; }

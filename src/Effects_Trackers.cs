@@ -2,9 +2,6 @@ using BepInEx;
 using HarmonyLib;
 using Jotunn.Utils;
 using UnityEngine;
-using static ObleDor.AssetSetup;
-using static ObleDor.IconSetter;
-using static ObleDor.VfxLoader;
 
 namespace ObleDor
 {

@@ -28,7 +28,7 @@ namespace ObleDor
                 return;
             }
 
-            if (ClassSystem.GetClass(player) == PlayerClass.Generic && !TrainingHall.IsTraining(player))
+            if (ClassSystem.GetClass(player) == PlayerClass.None && !TrainingHall.IsTraining(player))
             {
                 return;
             }
@@ -306,7 +306,7 @@ namespace ObleDor
             string classLabel = string.IsNullOrEmpty(spec) ? Loc.ClassName(cls) : Loc.ClassName(cls) + " - " + spec;
             // Generic players only reach here while training, so they get a plain PREVIEW tag
             // instead of class and level.
-            string label = cls == PlayerClass.Generic ? "<b>" + Loc.T("ui.hud.preview", "PREVIEW") + "</b>" : Loc.F("ui.hud.header", "<b>{0}</b>  Lv. {1}   XP {2}", classLabel, level, xpLabel);
+            string label = cls == PlayerClass.None ? "<b>" + Loc.T("ui.hud.preview", "PREVIEW") + "</b>" : Loc.F("ui.hud.header", "<b>{0}</b>  Lv. {1}   XP {2}", classLabel, level, xpLabel);
             if (ExperienceRules.IsGated(player))
             {
                 // Say outright why kills are worth nothing, instead of leaving it looking like a bug.
@@ -332,7 +332,7 @@ namespace ObleDor
                 }
                 // The path prompt shows only from level 10 while no spec is chosen, and only when
                 // talents are enabled.
-                if (SpecSystem.HasSpecs(cls) && SpecSystem.GetSpec(player) == Spec.None && level >= 10)
+                if (SpecSystem.HasSpecs(cls) && SpecSystem.GetSpec(player) == ClassSpec.None && level >= 10)
                 {
                     label += "   <color=#ffdd55>" + Loc.F("ui.hud.choosepath", "Choose your path! ({0})", ClassiPlugin.KeyTalents.Value) + "</color>";
                 }

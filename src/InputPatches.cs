@@ -77,7 +77,7 @@ namespace ObleDor
             {
                 return true;
             }
-            if (ClassSystem.GetClass(__instance) == PlayerClass.Generic)
+            if (ClassSystem.GetClass(__instance) == PlayerClass.None)
             {
                 return true;
             }

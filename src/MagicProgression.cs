@@ -238,7 +238,7 @@ namespace ObleDor
             // A missing setting or Disabled mode lets every cast through with an empty requirement
             // text.
             if (player == null || spell == null || ClassiPlugin.EquipmentRestrictions == null ||
-                ClassiPlugin.EquipmentRestrictions.Value == EquipmentRestrictionMode.Disabled)
+                ClassiPlugin.EquipmentRestrictions.Value == EquipmentRestrictionMode.Off)
             {
                 return true;
             }
@@ -266,7 +266,7 @@ namespace ObleDor
         public static string CallingRequirement(Player player)
         {
             if (player == null || ClassiPlugin.EquipmentRestrictions == null ||
-                ClassiPlugin.EquipmentRestrictions.Value == EquipmentRestrictionMode.Disabled)
+                ClassiPlugin.EquipmentRestrictions.Value == EquipmentRestrictionMode.Off)
             {
                 return string.Empty;
             }

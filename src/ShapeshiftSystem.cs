@@ -368,7 +368,7 @@ namespace ObleDor
             if (st.Model != null)
                 TryHidePlayerModel(player, st);
             // Duration 0 is passed; ExitForm removes this effect by the same name's hash.
-            PassiveEffects.ApplyTimedEffect(player, "SE_CDV_Forma", duration: 0f);
+            PassiveEffects.ApplyTimedEffect(player, "SE_CDV_Forma", ttlOverride: 0f);
             if (TalentSystem.Has(player, "ws_notable"))
             {
                 if (!NextPrimalBondHeal.TryGetValue(player, out float primalBondCooldownEnd) ||
