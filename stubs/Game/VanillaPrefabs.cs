@@ -112,6 +112,7 @@ static class VanillaPrefabs
         GameObject go = Prefab(name, typeof(ZNetView), typeof(ItemDrop));
         ItemDrop.ItemData.SharedData shared = go.GetComponent<ItemDrop>().m_itemData.m_shared;
         shared.m_name = "$item_" + name.ToLowerInvariant();
+        Localization.instance.AddWord("item_" + name.ToLowerInvariant(), name);
         shared.m_itemType = type;
         shared.m_maxStackSize = stack;
         shared.m_icons = new[] { Sprite.Create(new Texture2D(64, 64) { name = name }, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f)) };
@@ -141,6 +142,7 @@ static class VanillaPrefabs
         GameObject go = Prefab(name, typeof(ZNetView), typeof(Rigidbody), typeof(Humanoid), typeof(MonsterAI), typeof(CharacterDrop));
         Humanoid c = go.GetComponent<Humanoid>();
         c.m_name = "$enemy_" + name.ToLowerInvariant();
+        Localization.instance.AddWord("enemy_" + name.ToLowerInvariant(), name);
         c.m_health = health;
         c.m_faction = faction;
         c.m_boss = boss;
