@@ -206,20 +206,21 @@ public class Character : MonoBehaviour
             float speed = m_run ? m_runSpeed : m_walkSpeed;
             transform.position += m_moveDir.normalized * speed * Time.deltaTime;
         }
-        // The ground is flat at height 0: anything above it falls.
+        // The ground is flat at height 0. A body moves by its velocity and gravity pulls it down while it is above
+        // the ground; on the ground friction slows it.
         Vector3 p = transform.position;
-        if (p.y > 0f && !IsFlying())
-        {
-            float fall = Math.Min(p.y, 20f * Time.deltaTime);
-            transform.position = new Vector3(p.x, p.y - fall, p.z);
-            if (transform.position.y <= 0f) Landed();
-        }
-        else if (p.y < 0f) transform.position = new Vector3(p.x, 0f, p.z);
+        Vector3 v = m_body != null && !m_body.isKinematic ? m_body.velocity : Vector3.zero;
+        bool wasAirborne = p.y > 0.05f;
+        p += v * Time.deltaTime;
+        if (p.y > 0f && (m_body == null || m_body.useGravity)) v.y -= 20f * Time.deltaTime;
+        if (m_body == null && p.y > 0f) p.y = Math.Max(0f, p.y - 20f * Time.deltaTime);
+        if (p.y <= 0f) { p.y = 0f; v = new Vector3(v.x, 0f, v.z) * Math.Max(0f, 1f - 8f * Time.deltaTime); }
+        transform.position = p;
+        if (m_body != null) m_body.velocity = v;
+        if (wasAirborne && IsOnGround()) Landed();
         if (IsOnGround()) m_maxAirAltitude = transform.position.y;
         else m_maxAirAltitude = Math.Max(m_maxAirAltitude, transform.position.y);
     }
-
-    protected virtual bool IsFlying() => m_body != null && !m_body.useGravity;
 
     void Landed()
     {
@@ -392,7 +393,7 @@ public class Player : Humanoid
     public float m_maxCarryWeight = 300f;
     public float m_jumpStaminaUsage = 10f;
     public float m_baseHP = 25f;
-    float _currentStamina, _currentEitr, _maxEitr, _maxStamina;
+    float _currentStamina, _currentEitr, _maxEitr, _maxStamina, _staminaRegenAt;
     long _playerId = 1;
     string _playerName = "Player";
     public readonly List<(MessageHud.MessageType type, string text)> Messages = new List<(MessageHud.MessageType, string)>();
@@ -427,7 +428,7 @@ public class Player : Humanoid
         if (GetHealth() < GetMaxHealth()) Heal(0.5f * regen * dt, false);
         float staminaRegen = 1f;
         m_seman.ModifyStaminaRegen(ref staminaRegen);
-        _currentStamina = Math.Min(GetMaxStamina(), _currentStamina + m_staminaRegen * staminaRegen * dt);
+        if (Time.time >= _staminaRegenAt) _currentStamina = Math.Min(GetMaxStamina(), _currentStamina + m_staminaRegen * staminaRegen * dt);
         float eitrRegen = 1f;
         m_seman.ModifyEitrRegen(ref eitrRegen);
         _currentEitr = Math.Min(_maxEitr, _currentEitr + 2f * eitrRegen * dt);
@@ -446,7 +447,8 @@ public class Player : Humanoid
     public float GetStamina() => _currentStamina;
     public float GetMaxStamina() => _maxStamina;
     public bool HaveStamina(float amount = 0f) => _currentStamina >= amount;
-    public void UseStamina(float v) { _currentStamina = Math.Max(0f, _currentStamina - v); }
+    /// <summary>Spends stamina; it regenerates again a second after the last use.</summary>
+    public void UseStamina(float v) { _currentStamina = Math.Max(0f, _currentStamina - v); _staminaRegenAt = Time.time + 1f; }
     public void AddStamina(float v) { _currentStamina = Math.Min(GetMaxStamina(), _currentStamina + v); }
     public float GetEitr() => _currentEitr;
     public float GetMaxEitr() => _maxEitr;

@@ -415,6 +415,7 @@ namespace UnityEngine
         public static void Frame(float dt)
         {
             Time.deltaTime = dt;
+            Time.fixedDeltaTime = dt;
             Time.time += dt;
             Time.frameCount++;
             Input.BeginFrame();
