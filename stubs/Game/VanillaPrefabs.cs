@@ -39,6 +39,10 @@ static class VanillaPrefabs
         Prefab("stone_pillar", typeof(ZNetView), typeof(Piece), typeof(MeshRenderer));
         Prefab("piece_brazierfloor01", typeof(ZNetView), typeof(Piece), typeof(MeshRenderer), typeof(Light));
         Prefab("odin", typeof(MeshRenderer));
+
+        // Effects played when a path or talent is taken or reset.
+        foreach (string e in new[] { "vfx_odin_despawn", "sfx_offering", "vfx_offering" })
+            Prefab(e);
     }
 
     static GameObject Prefab(string name, params Type[] components)
