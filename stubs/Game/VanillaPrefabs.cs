@@ -14,6 +14,7 @@ static class VanillaPrefabs
         // The player and the building tool.
         GameObject player = Prefab("Player", typeof(ZNetView), typeof(Rigidbody), typeof(ZSyncAnimation), typeof(Player), typeof(PlayerController));
         new GameObject("Visual").transform.SetParent(player.transform, false);
+        player.transform.Find("Visual").gameObject.AddComponent<SkinnedMeshRenderer>();
         Animator animator = player.transform.Find("Visual").gameObject.AddComponent<Animator>();
         animator.parameters = new[] { "atgeir_attack0", "atgeir_secondary", "battleaxe_attack0", "bow_fire", "crossbow_fire", "emote_challenge", "emote_cheer", "emote_flex", "emote_roar", "gpower", "knife_secondary", "spear_throw", "staff_fireball0", "staff_fireball1", "staff_lightningshot", "staff_shield", "staff_summon", "staff_trollsummon", "swing_axe0", "swing_longsword0", "swing_sledge", "sword_secondary", "throw_bomb", "unarmed_attack0", "unarmed_kick" }
             .Select(n => new AnimatorControllerParameter { name = n, type = AnimatorControllerParameterType.Trigger }).ToArray();
@@ -140,6 +141,10 @@ static class VanillaPrefabs
     static GameObject Creature(string name, float health, Character.Faction faction, bool boss = false)
     {
         GameObject go = Prefab(name, typeof(ZNetView), typeof(Rigidbody), typeof(Humanoid), typeof(MonsterAI), typeof(CharacterDrop));
+        GameObject visual = new GameObject("Visual");
+        visual.transform.SetParent(go.transform, false);
+        visual.AddComponent<SkinnedMeshRenderer>();
+        visual.AddComponent<Animator>().parameters = new[] { new AnimatorControllerParameter { name = "forward_speed", type = AnimatorControllerParameterType.Float }, new AnimatorControllerParameter { name = "attack", type = AnimatorControllerParameterType.Trigger } };
         Humanoid c = go.GetComponent<Humanoid>();
         c.m_name = "$enemy_" + name.ToLowerInvariant();
         Localization.instance.AddWord("enemy_" + name.ToLowerInvariant(), name);
