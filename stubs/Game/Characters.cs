@@ -392,7 +392,7 @@ public class Player : Humanoid
     public float m_maxCarryWeight = 300f;
     public float m_jumpStaminaUsage = 10f;
     public float m_baseHP = 25f;
-    float _currentStamina, _currentEitr, _maxEitr, _maxStamina;
+    float _currentStamina, _currentEitr, _maxEitr, _maxStamina, _foodTimer;
     long _playerId = 1;
     string _playerName = "Player";
     public readonly List<(MessageHud.MessageType type, string text)> Messages = new List<(MessageHud.MessageType, string)>();
@@ -427,7 +427,12 @@ public class Player : Humanoid
         if (GetHealth() < GetMaxHealth()) Heal(0.5f * regen * dt, false);
         float staminaRegen = 1f;
         m_seman.ModifyStaminaRegen(ref staminaRegen);
-        _currentStamina = Math.Min(GetMaxStamina(), _currentStamina + m_staminaRegen * staminaRegen * dt);
+        // Running on the ground drains stamina instead of regenerating it.
+        if (m_run && m_moveDir.sqrMagnitude > 0.0001f && IsOnGround()) UseStamina(GetRunStaminaDrain(m_moveDir) * dt);
+        else _currentStamina = Math.Min(GetMaxStamina(), _currentStamina + m_staminaRegen * staminaRegen * dt);
+        // Once a second the Eitr pool is worked out again from the food eaten.
+        _foodTimer += dt;
+        if (_foodTimer >= 1f) { _foodTimer = 0f; GetTotalFoodValue(out _, out _, out float foodEitr); SetMaxEitr(foodEitr, false); }
         float eitrRegen = 1f;
         m_seman.ModifyEitrRegen(ref eitrRegen);
         _currentEitr = Math.Min(_maxEitr, _currentEitr + 2f * eitrRegen * dt);
@@ -454,7 +459,7 @@ public class Player : Humanoid
     public void UseEitr(float v) { _currentEitr = Math.Max(0f, _currentEitr - v); }
     public void AddEitr(float v) { _currentEitr = Math.Min(_maxEitr, _currentEitr + v); }
 
-    /// <summary>The Eitr pool is the food's Eitr; the game sets it whenever food changes and after loading.</summary>
+    /// <summary>The Eitr pool is the food's Eitr; the game sets it whenever food changes, after loading and once a second.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetMaxEitr(float eitr, bool flashBar)
     {

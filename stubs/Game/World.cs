@@ -54,6 +54,9 @@ public class InventoryGui : MonoBehaviour
     public static bool IsVisible() => instance != null && instance._visible;
     public void Show() { _visible = true; }
     public void Hide() { _visible = false; }
+    /// <summary>The tooltip of the item the pointer rests on, as the item builds it.</summary>
+    public string m_tooltip = "";
+    public void OnHoverItem(ItemDrop.ItemData item) { m_tooltip = item != null ? item.GetTooltip() : ""; }
 }
 
 public class Menu : MonoBehaviour

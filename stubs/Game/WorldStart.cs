@@ -25,7 +25,7 @@ public static class World
         PrefabsReady?.Invoke();
     }
 
-    /// <summary>Spawns the local player at the point.</summary>
+    /// <summary>Spawns the local player at the point and reads the player saved in the profile, if any.</summary>
     public static Player SpawnPlayer(Vector3 at)
     {
         GameObject go = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("Player"), at, Quaternion.identity);
@@ -33,6 +33,8 @@ public static class World
         Player player = go.GetComponent<Player>();
         player.SetLocalPlayer();
         player.SetPlayerID(LocalPeerId, "Viking");
+        ZPackage saved = Game.instance != null ? Game.instance.GetPlayerProfile().SavedPlayer : null;
+        if (saved != null) { saved.SetPos(0); player.Load(saved); }
         return player;
     }
 
