@@ -36,10 +36,6 @@ namespace ObleDor
             EnsureStyles();
 
             SpellDef[] spells = Abilities.GetSpells(player);
-            if (spells.Length == 0)
-            {
-                return;
-            }
             float scale = ClassiPlugin.AbilityBarScale != null ? Mathf.Clamp(ClassiPlugin.AbilityBarScale.Value, 0.65f, 1.6f) : 1f;
             // Keep the bar inside the screen: 4 px margin on each side at minimum.
             float unscaledWidth = spells.Length * SlotSize + (spells.Length - 1) * SlotGap;

@@ -125,7 +125,7 @@ namespace UnityEngine
     /// <summary>Immediate-mode GUI: each call is kept in <see cref="Drawn"/> for the frame, so the host can print it.</summary>
     public static class GUI
     {
-        public struct Item { public Rect Rect; public string Text; public string Texture; }
+        public struct Item { public Rect Rect; public string Text; public string Texture; public Color Color; }
         public static readonly List<Item> Drawn = new List<Item>();
         public static Color color { get; set; } = Color.white;
         public static Color contentColor { get; set; } = Color.white;
@@ -138,7 +138,7 @@ namespace UnityEngine
         public static void Label(Rect r, GUIContent content, GUIStyle style) => Label(r, content.text);
         public static void Box(Rect r, string text) => Label(r, text);
         public static void Box(Rect r, string text, GUIStyle style) => Label(r, text);
-        public static void DrawTexture(Rect r, Texture t) => Drawn.Add(new Item { Rect = r, Texture = t?.name ?? "" });
+        public static void DrawTexture(Rect r, Texture t) => Drawn.Add(new Item { Rect = r, Texture = t?.name ?? "", Color = color });
         public static void DrawTexture(Rect r, Texture t, ScaleMode mode) => DrawTexture(r, t);
         public static void DrawTextureWithTexCoords(Rect r, Texture t, Rect coords) => DrawTexture(r, t);
         public static bool Button(Rect r, string text) { Label(r, text); return false; }
