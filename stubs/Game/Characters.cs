@@ -431,6 +431,14 @@ public class Player : Humanoid
         float eitrRegen = 1f;
         m_seman.ModifyEitrRegen(ref eitrRegen);
         _currentEitr = Math.Min(_maxEitr, _currentEitr + 2f * eitrRegen * dt);
+        if (this == m_localPlayer)
+        {
+            // The hotbar keys 1-8 use the items of the inventory's first row; F starts the guardian power.
+            for (int i = 1; i <= 8; i++) if (Input.GetKeyDown(KeyCode.Alpha0 + i)) UseHotbarItem(i);
+            if (Input.GetKeyDown(KeyCode.F)) StartGuardianPower();
+        }
+        // The guardian-power animation releases the power as it plays.
+        if (m_animator != null && m_animator.GetBool("gpower")) { m_animator.ResetTrigger("gpower"); ActivateGuardianPower(); }
     }
 
     public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)

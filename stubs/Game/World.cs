@@ -98,10 +98,10 @@ public static class ZInput
     public static bool GamepadEnabled = true;
     public static bool GamepadActive;
 
-    /// <summary>Presses buttons for the next frame; a Joy button also makes the gamepad the active device.</summary>
+    /// <summary>Presses buttons for the next frame; a Joy button also makes the gamepad the active device. The A button is also the gamepad's jump.</summary>
     public static void Press(params string[] buttons)
     {
-        foreach (string b in buttons) { Pending.Add(b); if (b.StartsWith("Joy")) GamepadActive = true; }
+        foreach (string b in buttons) { Pending.Add(b); if (b.StartsWith("Joy")) GamepadActive = true; if (b == "JoyButtonA") Pending.Add("JoyJump"); }
     }
 
     static void Sync()
@@ -111,13 +111,15 @@ public static class ZInput
         Held.Clear(); Down.Clear();
         foreach (string b in Pending) { Held.Add(b); Down.Add(b); }
         Pending.Clear();
+        // A key on the keyboard makes it the active device again.
+        if (Input.anyKeyDown) GamepadActive = false;
     }
 
     public static bool GetButton(string name) { Sync(); return Held.Contains(name); }
     public static bool GetButtonDown(string name) { Sync(); return Down.Contains(name); }
     public static bool GetButtonUp(string name) => false;
     public static void ResetButtonStatus(string name) { Sync(); Down.Remove(name); }
-    public static bool IsGamepadActive() => GamepadEnabled && GamepadActive;
+    public static bool IsGamepadActive() { Sync(); return GamepadEnabled && GamepadActive; }
     public static bool IsGamepadEnabled() => GamepadEnabled;
 }
 

@@ -233,7 +233,7 @@ namespace UnityEngine
     {
         internal readonly List<Transform> _children = new List<Transform>();
         Transform _parent;
-        public Vector3 localPosition { get; set; }
+        public virtual Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 

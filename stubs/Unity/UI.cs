@@ -11,6 +11,19 @@ namespace UnityEngine
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
+        /// <summary>The pivot's place in the parent: the anchors' reference point in the parent's rect, plus anchoredPosition.</summary>
+        public override Vector3 localPosition
+        {
+            get { Vector2 p = AnchorPoint() + anchoredPosition; return new Vector3(p.x, p.y, base.localPosition.z); }
+            set { anchoredPosition = new Vector2(value.x, value.y) - AnchorPoint(); base.localPosition = new Vector3(0f, 0f, value.z); }
+        }
+        Vector2 AnchorPoint()
+        {
+            if (!(parent is RectTransform p)) return Vector2.zero;
+            Rect r = p.rect;
+            Vector2 anchor = anchorMin + Vector2.Scale(anchorMax - anchorMin, pivot);
+            return new Vector2(r.x + anchor.x * r.width, r.y + anchor.y * r.height);
+        }
         public Vector2 offsetMin { get => anchoredPosition - Vector2.Scale(sizeDelta, pivot); set { Vector2 max = offsetMax; sizeDelta = max - value; anchoredPosition = value + Vector2.Scale(sizeDelta, pivot); } }
         public Vector2 offsetMax { get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); set { Vector2 min = offsetMin; sizeDelta = value - min; anchoredPosition = min + Vector2.Scale(sizeDelta, pivot); } }
         /// <summary>The size: the anchors' span of the parent's rect plus sizeDelta (a root spans the screen).</summary>
