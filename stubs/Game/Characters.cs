@@ -437,7 +437,7 @@ public class Player : Humanoid
         float eitrRegen = 1f;
         m_seman.ModifyEitrRegen(ref eitrRegen);
         _currentEitr = Math.Min(_maxEitr, _currentEitr + 2f * eitrRegen * dt);
-        if (this == m_localPlayer)
+        if (TakeInput())
         {
             // The hotbar keys 1-8 use the items of the inventory's first row; F starts the guardian power.
             for (int i = 1; i <= 8; i++) if (Input.GetKeyDown(KeyCode.Alpha0 + i)) UseHotbarItem(i);
@@ -446,6 +446,9 @@ public class Player : Humanoid
         // The guardian-power animation releases the power as it plays.
         if (m_animator != null && m_animator.GetBool("gpower")) { m_animator.ResetTrigger("gpower"); ActivateGuardianPower(); }
     }
+
+    /// <summary>The local player takes game input unless a panel has blocked it.</summary>
+    public bool TakeInput() => this == m_localPlayer && !Jotunn.Managers.GUIManager.InputBlocked;
 
     public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)
     {
@@ -630,7 +633,7 @@ public class PlayerController : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void FixedUpdate()
     {
-        if (_player == null || _player != Player.m_localPlayer) return;
+        if (_player == null || !_player.TakeInput()) return;
         if (ZInput.GetButtonDown("Jump") || ZInput.GetButtonDown("JoyJump")) _player.Jump();
     }
 }
