@@ -17,7 +17,7 @@ static class VanillaPrefabs
         Animator animator = player.transform.Find("Visual").gameObject.AddComponent<Animator>();
         animator.parameters = new[] { "atgeir_attack0", "atgeir_secondary", "battleaxe_attack0", "bow_fire", "crossbow_fire", "emote_challenge", "emote_cheer", "emote_flex", "emote_roar", "gpower", "knife_secondary", "spear_throw", "staff_fireball0", "staff_fireball1", "staff_lightningshot", "staff_shield", "staff_summon", "staff_trollsummon", "swing_axe0", "swing_longsword0", "swing_sledge", "sword_secondary", "throw_bomb", "unarmed_attack0", "unarmed_kick" }
             .Select(n => new AnimatorControllerParameter { name = n, type = AnimatorControllerParameterType.Trigger }).ToArray();
-        Item("Hammer", ItemDrop.ItemData.ItemType.Tool).AddComponent<PieceTable>().name = "_HammerPieceTable";
+        new GameObject("_HammerPieceTable", typeof(PieceTable)).transform.SetParent(Item("Hammer", ItemDrop.ItemData.ItemType.Tool).transform, false);
         Prefab("Player_tombstone", typeof(ZNetView), typeof(Rigidbody), typeof(TombStone));
 
         // Materials, food and trophies.

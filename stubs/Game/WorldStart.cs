@@ -39,7 +39,7 @@ public static class World
     /// <summary>Places a piece of the hammer's table at the point, paying its resources from the builder's inventory.</summary>
     public static GameObject PlacePiece(Player builder, string pieceName, Vector3 at)
     {
-        PieceTable table = ObjectDB.instance.GetItemPrefab("Hammer")?.GetComponent<PieceTable>();
+        PieceTable table = ObjectDB.instance.GetItemPrefab("Hammer")?.GetComponentInChildren<PieceTable>(true);
         GameObject prefab = table?.m_pieces.FirstOrDefault(p => p.name == pieceName);
         if (prefab == null) { builder.Message(MessageHud.MessageType.Center, "Unknown piece: " + pieceName); return null; }
         Piece piece = prefab.GetComponent<Piece>();

@@ -17,7 +17,7 @@ namespace UnityEngine
         static int _nextId = 1;
         readonly int _id = _nextId++;
         internal bool _destroyed;
-        public string name { get; set; } = "";
+        public virtual string name { get; set; } = "";
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => _id;
 
@@ -214,6 +214,8 @@ namespace UnityEngine
         internal GameObject _gameObject;
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?.transform;
+        /// <summary>A component goes by its GameObject's name.</summary>
+        public override string name { get => _gameObject != null ? _gameObject.name : base.name; set { if (_gameObject != null) _gameObject.name = value; else base.name = value; } }
         public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
         public bool CompareTag(string t) => _gameObject.CompareTag(t);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
