@@ -206,13 +206,14 @@ public class Character : MonoBehaviour
             float speed = m_run ? m_runSpeed : m_walkSpeed;
             transform.position += m_moveDir.normalized * speed * Time.deltaTime;
         }
-        // The ground is flat at height 0: anything above it falls.
+        // The ground is flat at height 0, and a solid collider below (a floor piece) holds up too: anything above falls.
         Vector3 p = transform.position;
-        if (p.y > 0f && !IsFlying())
+        float ground = GroundHeight(p);
+        if (p.y > ground && !IsFlying())
         {
-            float fall = Math.Min(p.y, 20f * Time.deltaTime);
+            float fall = Math.Min(p.y - ground, 20f * Time.deltaTime);
             transform.position = new Vector3(p.x, p.y - fall, p.z);
-            if (transform.position.y <= 0f) Landed();
+            if (transform.position.y <= ground) Landed();
         }
         else if (p.y < 0f) transform.position = new Vector3(p.x, 0f, p.z);
         if (IsOnGround()) m_maxAirAltitude = transform.position.y;
@@ -300,7 +301,24 @@ public class Character : MonoBehaviour
     public bool IsStaggering() => Time.time < _staggerUntil;
     public bool InAttack() => Time.time < _attackUntil;
     protected void StartAttackTimer(float seconds) { _attackUntil = Time.time + seconds; }
-    public bool IsOnGround() => transform.position.y <= 0.05f;
+    public bool IsOnGround() => transform.position.y <= GroundHeight(transform.position) + 0.05f;
+
+    /// <summary>The highest top, at or just below the point, of the flat ground and of the active solid colliders whose footprint holds it.</summary>
+    static float GroundHeight(Vector3 p)
+    {
+        float ground = 0f;
+        if (p.y <= 0f) return ground;
+        Collider.Live.RemoveAll(c => c == null);
+        foreach (Collider c in Collider.Live)
+        {
+            if (!c.enabled || c.isTrigger || !c.gameObject.activeInHierarchy) continue;
+            Bounds b = c.bounds;
+            if (p.x < b.min.x || p.x > b.max.x || p.z < b.min.z || p.z > b.max.z || b.max.y > p.y + 0.05f) continue;
+            ground = Math.Max(ground, b.max.y);
+        }
+        return ground;
+    }
+
     public bool IsTeleporting() => Time.time < m_teleportUntil;
     public virtual bool IsEncumbered() => false;
     public void SetMoveDir(Vector3 dir) { m_moveDir = dir; }

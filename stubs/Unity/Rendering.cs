@@ -279,6 +279,9 @@ namespace UnityEngine
     public class Joint : Component { }
     public class Collider : Component
     {
+        /// <summary>Every collider made, so the world can find the solid ones under a character.</summary>
+        internal static readonly List<Collider> Live = new List<Collider>();
+        public Collider() { Live.Add(this); }
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
