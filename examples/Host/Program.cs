@@ -114,6 +114,11 @@ static class Program
             case "screen":
                 Screen();
                 break;
+            case "logout":
+                Game.instance.Logout();
+                System.Console.WriteLine("saved at " + Game.instance.GetPlayerProfile().SavedPosition);
+                Frame();
+                break;
             default:
                 Input.Press(line.Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k.Trim(), true)).ToArray());
                 Frame();
