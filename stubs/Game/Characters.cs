@@ -206,15 +206,16 @@ public class Character : MonoBehaviour
             float speed = m_run ? m_runSpeed : m_walkSpeed;
             transform.position += m_moveDir.normalized * speed * Time.deltaTime;
         }
-        // The ground is flat at height 0. A body moves by its velocity and gravity pulls it down while it is above
-        // the ground; on the ground friction slows it.
+        // The ground is flat at height 0, and a solid collider below (a floor piece) holds up too. A body moves by
+        // its velocity and gravity pulls it down while it is above the ground; on the ground friction slows it.
         Vector3 p = transform.position;
+        float ground = GroundHeight(p);
         Vector3 v = m_body != null && !m_body.isKinematic ? m_body.velocity : Vector3.zero;
-        bool wasAirborne = p.y > 0.05f;
+        bool wasAirborne = p.y > ground + 0.05f;
         p += v * Time.deltaTime;
-        if (p.y > 0f && (m_body == null || m_body.useGravity)) v.y -= 20f * Time.deltaTime;
-        if (m_body == null && p.y > 0f) p.y = Math.Max(0f, p.y - 20f * Time.deltaTime);
-        if (p.y <= 0f) { p.y = 0f; v = new Vector3(v.x, 0f, v.z) * Math.Max(0f, 1f - 8f * Time.deltaTime); }
+        if (p.y > ground && (m_body == null || m_body.useGravity)) v.y -= 20f * Time.deltaTime;
+        if (m_body == null && p.y > ground) p.y = Math.Max(ground, p.y - 20f * Time.deltaTime);
+        if (p.y <= ground) { p.y = ground; v = new Vector3(v.x, 0f, v.z) * Math.Max(0f, 1f - 8f * Time.deltaTime); }
         transform.position = p;
         if (m_body != null) m_body.velocity = v;
         if (wasAirborne && IsOnGround()) Landed();
@@ -301,7 +302,24 @@ public class Character : MonoBehaviour
     public bool IsStaggering() => Time.time < _staggerUntil;
     public bool InAttack() => Time.time < _attackUntil;
     protected void StartAttackTimer(float seconds) { _attackUntil = Time.time + seconds; }
-    public bool IsOnGround() => transform.position.y <= 0.05f;
+    public bool IsOnGround() => transform.position.y <= GroundHeight(transform.position) + 0.05f;
+
+    /// <summary>The highest top, at or just below the point, of the flat ground and of the active solid colliders whose footprint holds it.</summary>
+    static float GroundHeight(Vector3 p)
+    {
+        float ground = 0f;
+        if (p.y <= 0f) return ground;
+        Collider.Live.RemoveAll(c => c == null);
+        foreach (Collider c in Collider.Live)
+        {
+            if (!c.enabled || c.isTrigger || !c.gameObject.activeInHierarchy) continue;
+            Bounds b = c.bounds;
+            if (p.x < b.min.x || p.x > b.max.x || p.z < b.min.z || p.z > b.max.z || b.max.y > p.y + 0.05f) continue;
+            ground = Math.Max(ground, b.max.y);
+        }
+        return ground;
+    }
+
     public bool IsTeleporting() => Time.time < m_teleportUntil;
     public virtual bool IsEncumbered() => false;
     public void SetMoveDir(Vector3 dir) { m_moveDir = dir; }
