@@ -33,6 +33,38 @@ namespace ObleDor.Tests
         public static void Seconds(float s) => Frames((int)Math.Ceiling(s * 30f));
         public static void Press(params KeyCode[] keys) { Input.Press(keys); Frames(1); }
         public List<string> Messages => MessageHud.instance.Shown;
+
+        /// <summary>A fresh character at the origin: no class, panel, form, hall, equipment, food, effects or other creatures.</summary>
+        public static void Reset()
+        {
+            Player p = Instance.Player;
+            if (TalentGUI.IsOpen) TalentGUI.Close();
+            if (ClassGUI.IsOpen) ClassGUI.Close();
+            if (TrainingHall.IsActive) TrainingHall.AbortForLogout(p);
+            if (ClassTrialSystem.IsActive) ClassTrialSystem.AbortForLogout(p);
+            ShapeshiftSystem.ExitForm(p, silent: true);
+            ClassSystem.SetClass(p, PlayerClass.None);
+            p.m_customData.Clear();
+            Abilities.ClearCooldowns();
+            foreach (Character c in Character.GetAllCharacters().Where(c => c != p).ToList()) UnityEngine.Object.Destroy(c.gameObject);
+            p.UnequipAllItems();
+            p.GetInventory().RemoveAll();
+            p.m_foods.Clear();
+            p.GetSEMan().RemoveAllStatusEffects();
+            p.transform.position = Vector3.zero;
+            p.m_body.velocity = Vector3.zero;
+            ZInput.GamepadActive = false;
+            Frames(1);
+            p.SetHealth(p.GetMaxHealth());
+            p.AddStamina(p.GetMaxStamina());
+        }
+    }
+
+    /// <summary>Each test starts from <see cref="Boot.Reset"/>.</summary>
+    [Collection("Plug-in")]
+    public abstract class PluginTest
+    {
+        protected PluginTest() { Boot.Reset(); }
     }
 
     [CollectionDefinition("Plug-in")]

@@ -8,7 +8,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public class ControllerTests
+    public class ControllerTests : PluginTest
     {
         static void Pad(params string[] buttons) { ZInput.Press(buttons); Boot.Frames(1); }
         static string[] Texts() => GUIManager.CustomGUIFront.GetComponentsInChildren<Text>(false).Select(t => t.text).ToArray();

@@ -9,7 +9,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public class HallTests
+    public class HallTests : PluginTest
     {
         readonly Player _player = Boot.Instance.Player;
         static readonly Vector3 Home = new Vector3(4f, 0f, -3f);
@@ -75,7 +75,7 @@ namespace ObleDor.Tests
             SpellDef[] roster = Abilities.GetSpells(_player);
             int last = Mathf.Min(roster.Length, ClassiPlugin.SpellKeys.Length) - 1;
             Assert.True(roster[last].UnlockLevel > 1);
-            Assert.Equal(0f, _player.GetEitr());
+            _player.UseEitr(_player.GetEitr());
             Boot.Press(KeyCode.LeftShift, KeyCode.Alpha1 + last);
             Boot.Seconds(roster[last].CastTime + 0.5f);
             Assert.True(Abilities.GetCooldownRemaining(roster[last].RawName) > 0f);
@@ -178,6 +178,7 @@ namespace ObleDor.Tests
                     Assert.True(Vector3.Distance(echo.transform.position, center) < 15f);
                     Hit(echo, 1e7f, _player);
                 }
+                _player.Heal(_player.GetMaxHealth());
                 Boot.Seconds(1f);
             }
             Assert.Equal(10, waves);

@@ -29,7 +29,7 @@ namespace ObleDor.Tests
     }
 
     [Collection("Plug-in")]
-    public class HudTests
+    public class HudTests : PluginTest
     {
         [Fact]
         public void AbilityBarShowsKeysCostsCooldownWindUpAndPadLabels()

@@ -8,7 +8,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public class PassiveItemTests
+    public class PassiveItemTests : PluginTest
     {
         readonly Player _player = Boot.Instance.Player;
 

@@ -6,7 +6,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public class ShapeshiftTests : IDisposable
+    public class ShapeshiftTests : PluginTest, IDisposable
     {
         readonly Player _player = Boot.Instance.Player;
 

@@ -6,7 +6,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public class StartTests
+    public class StartTests : PluginTest
     {
         readonly Boot _boot = Boot.Instance;
 

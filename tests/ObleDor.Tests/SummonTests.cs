@@ -7,7 +7,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public sealed class SummonTests : IDisposable
+    public sealed class SummonTests : PluginTest, IDisposable
     {
         readonly Player _player = Boot.Instance.Player;
 

@@ -8,7 +8,7 @@ namespace ObleDor.Tests
 {
     /// <summary>The talent panel (T): branch, calling, learning, reset, path change, and talents taking effect.</summary>
     [Collection("Plug-in")]
-    public class TalentTests
+    public class TalentTests : PluginTest
     {
         readonly Boot _boot = Boot.Instance;
         Player P => _boot.Player;

@@ -7,7 +7,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public class TempleTests
+    public class TempleTests : PluginTest
     {
         readonly Player _player = Boot.Instance.Player;
 

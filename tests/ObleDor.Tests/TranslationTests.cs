@@ -7,7 +7,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public class TranslationTests
+    public class TranslationTests : PluginTest
     {
         readonly Boot _boot = Boot.Instance;
         static string Folder => Loc.FolderPath();

@@ -9,7 +9,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public class XpTests
+    public class XpTests : PluginTest
     {
         static Player P => Boot.Instance.Player;
         static List<string> Shown => Boot.Instance.Messages;
