@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
+using Jotunn.Managers;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ObleDor.Tests
@@ -60,11 +62,26 @@ namespace ObleDor.Tests
         }
     }
 
-    /// <summary>Each test starts from <see cref="Boot.Reset"/>.</summary>
+    /// <summary>Each test starts from <see cref="Boot.Reset"/>; the panels are driven through their buttons as the host's click does.</summary>
     [Collection("Plug-in")]
     public abstract class PluginTest
     {
         protected PluginTest() { Boot.Reset(); }
+
+        protected static Button FindButton(string label) => GUIManager.CustomGUIFront.GetComponentsInChildren<Button>(false)
+            .FirstOrDefault(b => b.gameObject.name == label || b.GetComponentInChildren<Text>()?.text == label);
+
+        /// <summary>Presses the active button with this label or GameObject name.</summary>
+        protected static void Click(string label)
+        {
+            Button button = FindButton(label);
+            Assert.True(button != null, "no active button " + label);
+            button.onClick.Invoke();
+            Boot.Frames(1);
+        }
+
+        protected static string[] Texts() => GUIManager.CustomGUIFront.GetComponentsInChildren<Text>(false).Select(t => t.text).ToArray();
+        protected static string PanelText => string.Join("\n", Texts());
     }
 
     [CollectionDefinition("Plug-in")]

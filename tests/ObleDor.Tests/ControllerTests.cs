@@ -11,7 +11,6 @@ namespace ObleDor.Tests
     public class ControllerTests : PluginTest
     {
         static void Pad(params string[] buttons) { ZInput.Press(buttons); Boot.Frames(1); }
-        static string[] Texts() => GUIManager.CustomGUIFront.GetComponentsInChildren<Text>(false).Select(t => t.text).ToArray();
         static string ChooseButton() => GUIManager.CustomGUIFront.GetComponentsInChildren<Button>(false).Select(b => b.GetComponentInChildren<Text>().text).First(t => t.StartsWith("Choose "));
         static GameObject Selected() => EventSystem.current.currentSelectedGameObject;
 

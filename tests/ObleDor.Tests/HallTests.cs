@@ -14,8 +14,6 @@ namespace ObleDor.Tests
         readonly Player _player = Boot.Instance.Player;
         static readonly Vector3 Home = new Vector3(4f, 0f, -3f);
 
-        static Button[] Buttons() => GUIManager.CustomGUIFront.GetComponentsInChildren<Button>(false);
-        static void Click(string label) { Buttons().First(b => b.GetComponentInChildren<Text>().text == label).onClick.Invoke(); Boot.Frames(1); }
         static List<Character> Creatures(System.Func<Character, bool> which) => Character.GetAllCharacters().Where(c => c != null && !c.IsPlayer() && which(c)).ToList();
         static string LastMessage() => Boot.Instance.Messages.Last();
         /// <summary>Long waits in half-second frames, so the 900 s limit runs in moments.</summary>

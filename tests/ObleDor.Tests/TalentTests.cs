@@ -40,19 +40,6 @@ namespace ObleDor.Tests
 
         string Data(string key) => P.m_customData.TryGetValue(key, out string v) ? v : null;
 
-        static Button FindButton(string label) => GUIManager.CustomGUIFront.GetComponentsInChildren<Button>(false)
-            .FirstOrDefault(b => b.gameObject.name == label || b.GetComponentInChildren<Text>()?.text == label);
-
-        /// <summary>Presses the active button with this label or GameObject name, as the host's click does.</summary>
-        static void Click(string label)
-        {
-            Button button = FindButton(label);
-            Assert.True(button != null, "no active button " + label);
-            button.onClick.Invoke();
-            Boot.Frames(1);
-        }
-
-        static string PanelText => string.Join("\n", GUIManager.CustomGUIFront.GetComponentsInChildren<Text>(false).Select(t => t.text));
 
         void OpenPanel()
         {

@@ -11,9 +11,6 @@ namespace ObleDor.Tests
     {
         readonly Player _player = Boot.Instance.Player;
 
-        static Button[] Buttons() => GUIManager.CustomGUIFront.GetComponentsInChildren<Button>(false);
-        static string[] Texts() => GUIManager.CustomGUIFront.GetComponentsInChildren<Text>(false).Select(t => t.text).ToArray();
-        static void Click(string label) { Buttons().First(b => b.GetComponentInChildren<Text>().text == label).onClick.Invoke(); Boot.Frames(1); }
 
         void OpenTempleAsNewPlayer()
         {
