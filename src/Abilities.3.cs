@@ -131,9 +131,6 @@ namespace ObleDor
                 var resource = ResourceFor(player, spell);
                 MagicProgression.UseResource(player, resource, ResourceCostOf(player, spell));
             }
-            // The cast action runs before the cooldown is written, so the spell effect sees the
-            // state from before its own cooldown.
-            spell.CastAction(player, level);
             // The flat reduction is applied before the multiplier. For example, a 20 s cooldown
             // with 4 s off and a 0.8 multiplier gives 12.8 s. The floor of 1 s keeps any spell
             // from having no cooldown or a negative one.
@@ -141,6 +138,9 @@ namespace ObleDor
             // The value is an absolute Time.time. A snapshot taken from this dictionary only makes
             // sense against the same clock.
             CooldownEnd[spell.RawName] = Time.time + Mathf.Max(1f, cd);
+            // The cast action runs after the cooldown is written, so a spell that refunds its own
+            // cooldown (Execute's killing blow) keeps the refund.
+            spell.CastAction(player, level);
         }
 
         /// <summary>Whether an ability is being channelled right now (for the cast bar).</summary>
