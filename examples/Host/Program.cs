@@ -107,6 +107,13 @@ static class Program
                 player.EquipItem(owned);
                 Frame();
                 break;
+            case "eat":
+                string food = ObjectDB.instance.GetItemPrefab(words[1])?.GetComponent<ItemDrop>().m_itemData.m_shared.m_name;
+                ItemDrop.ItemData meal = player.GetInventory().GetAllItems().FirstOrDefault(i => i.m_shared.m_name == food);
+                if (meal == null) { System.Console.WriteLine("host: no " + words[1] + " in the inventory"); break; }
+                if (player.EatFood(meal)) player.GetInventory().RemoveOneItem(meal);
+                Frame();
+                break;
             case "pad":
                 ZInput.Press(rest.Split('+'));
                 Frame();
@@ -127,6 +134,9 @@ static class Program
     {
         Player p = Player.m_localPlayer;
         System.Console.WriteLine($"player: {p.GetHealth():0.#}/{p.GetMaxHealth():0.#} health, {p.GetStamina():0.#} stamina, {p.GetEitr():0.#}/{p.GetMaxEitr():0.#} Eitr at {p.transform.position}");
+        System.Console.WriteLine("effects: " + string.Join(", ", p.GetSEMan().GetStatusEffects().Select(e => e.name)));
+        foreach (Character c in Character.GetAllCharacters().Where(c => c != p && Vector3.Distance(c.transform.position, p.transform.position) < 30f))
+            System.Console.WriteLine($"creature: {c.gameObject.name} {c.GetHealth():0.#}/{c.GetMaxHealth():0.#} health at {c.transform.position}");
         foreach (Transform panel in GUIManager.CustomGUIFront.transform)
         {
             if (!panel.gameObject.activeInHierarchy) continue;
