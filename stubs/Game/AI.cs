@@ -1,4 +1,4 @@
-// Stand-in for the game's creature behaviour and world objects: BaseAI/MonsterAI (follow, target, chase and strike), Tameable, projectiles, area effects, wards and interaction interfaces.
+// Stand-in for the game's creature behaviour and world objects: BaseAI/MonsterAI (follow, target, chase and strike), projectiles, area effects, wards and interaction interfaces.
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -85,12 +85,6 @@ public class MonsterAI : BaseAI { }
 
 public class StaticTarget : MonoBehaviour { }
 
-public class Tameable : MonoBehaviour
-{
-    public float m_tamingTime = 1800f;
-    public bool m_commandable = true;
-}
-
 /// <summary>Flies along its velocity and damages the first creature other than its owner that it passes within a metre of.</summary>
 public class Projectile : MonoBehaviour
 {
@@ -150,9 +144,3 @@ public class Aoe : MonoBehaviour { }
 public class PrivateArea : MonoBehaviour { }
 public class CircleProjector : MonoBehaviour { }
 
-/// <summary>Removes its object after a time.</summary>
-public class TimedDestruction : MonoBehaviour
-{
-    public float m_timeout = 5f;
-    void Start() { Destroy(gameObject, m_timeout); }
-}

@@ -87,12 +87,8 @@ namespace UnityEngine.EventSystems
     }
     public interface IEventSystemHandler { }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData e); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData e); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData e); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData e); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData e); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData e); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData e); }
 
     public class EventSystem : UIBehaviour
     {
@@ -149,8 +145,6 @@ namespace UnityEngine.UI
         public FillMethod fillMethod { get; set; }
     }
 
-    public class RawImage : MaskableGraphic { public Texture texture { get; set; } }
-
     public struct ColorBlock
     {
         public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
@@ -195,6 +189,4 @@ namespace UnityEngine.UI
     }
     public class Outline : Shadow { }
     public class RectMask2D : UIBehaviour { }
-    public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
-    public class LayoutElement : UIBehaviour { public float preferredWidth { get; set; } = -1; public float preferredHeight { get; set; } = -1; }
 }
