@@ -33,7 +33,6 @@ public class BaseAI : MonoBehaviour
     protected virtual void Awake() { m_character = GetComponent<Character>(); }
 
     public void SetAlerted(bool alert) { _alerted = alert; }
-    public bool IsAlerted() => _alerted;
     public void SetFollowTarget(GameObject go) { _follow = go; }
     public GameObject GetFollowTarget() => _follow;
 

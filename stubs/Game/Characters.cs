@@ -137,8 +137,6 @@ public class StatusEffect : ScriptableObject
     internal int NameHash() => name.GetStableHashCode();
     internal StatusEffect Clone() { StatusEffect c = (StatusEffect)MemberwiseClone(); c.m_time = 0f; c.m_character = null; return c; }
     public void ResetTime() { m_time = 0f; }
-    public float GetRemaningTime() => m_ttl - m_time;
-    public float GetDuration() => m_time;
 
     public virtual void Setup(Character character) { m_character = character; }
     public virtual void Stop() { }
@@ -245,7 +243,6 @@ public class Character : MonoBehaviour
     public void SetTamed(bool tamed) { _tamed = tamed; if (m_nview != null && m_nview.IsValid()) m_nview.GetZDO().Set("tamed", tamed); }
     public bool IsDead() => _dead;
     public float GetHealth() => _currentHealth;
-    public float GetHealthPercentage() => GetMaxHealth() <= 0f ? 0f : _currentHealth / GetMaxHealth();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual float GetMaxHealth() => m_health;

@@ -15,8 +15,6 @@ public class ZNet : MonoBehaviour
     void Awake() { instance = this; _start = Time.time; }
     public double GetTimeSeconds() => Time.time - _start + 1000.0;
     public long GetWorldUID() => m_worldUID;
-    public bool IsServer() => true;
-    public bool IsDedicated() => false;
 }
 
 public struct ZDOID : IEquatable<ZDOID>
@@ -25,7 +23,6 @@ public struct ZDOID : IEquatable<ZDOID>
     public uint ID;
     public ZDOID(long user, uint id) { UserID = user; ID = id; }
     public static readonly ZDOID None = new ZDOID(0, 0);
-    public bool IsNone() => UserID == 0 && ID == 0;
     public bool Equals(ZDOID o) => o.UserID == UserID && o.ID == ID;
     public override bool Equals(object o) => o is ZDOID z && Equals(z);
     public override int GetHashCode() => UserID.GetHashCode() ^ ID.GetHashCode();
@@ -54,9 +51,6 @@ public class ZDO
     public float GetFloat(string name, float def = 0f) => _values.TryGetValue(name, out object v) && v is float f ? f : def;
     public long GetLong(string name, long def = 0L) => _values.TryGetValue(name, out object v) && v is long l ? l : def;
     public bool GetBool(string name, bool def = false) => _values.TryGetValue(name, out object v) && v is int i ? i != 0 : def;
-    public string GetString(string name, string def = "") => _values.TryGetValue(name, out object v) && v is string s ? s : def;
-    public Vector3 GetVec3(string name, Vector3 def) => _values.TryGetValue(name, out object v) && v is Vector3 p ? p : def;
-    public ZDOID GetZDOID(string name) => _values.TryGetValue(name, out object v) && v is ZDOID z ? z : ZDOID.None;
     public void SetPosition(Vector3 p) { _position = p; }
     public Vector3 GetPosition() => _position;
     public override string ToString() => m_uid.ToString();
@@ -137,7 +131,6 @@ public class ZPackage
     public void Write(ZDOID v) { _writer.Write(v.UserID); _writer.Write(v.ID); }
     public void Write(ZPackage p) { byte[] b = p.GetArray(); _writer.Write(b.Length); _writer.Write(b); }
     public int ReadInt() => _reader.ReadInt32();
-    public uint ReadUInt() => _reader.ReadUInt32();
     public long ReadLong() => _reader.ReadInt64();
     public float ReadSingle() => _reader.ReadSingle();
     public double ReadDouble() => _reader.ReadDouble();

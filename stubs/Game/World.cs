@@ -120,7 +120,6 @@ public static class ZInput
 
     public static bool GetButton(string name) { Sync(); return Held.Contains(name); }
     public static bool GetButtonDown(string name) { Sync(); return Down.Contains(name); }
-    public static bool GetButtonUp(string name) => false;
     public static void ResetButtonStatus(string name) { Sync(); Down.Remove(name); }
     public static bool IsGamepadActive() { Sync(); return GamepadEnabled && GamepadActive; }
     public static bool IsGamepadEnabled() => GamepadEnabled;

@@ -40,9 +40,7 @@ namespace Jotunn
 
     public static class Logger
     {
-        public static void LogDebug(object data) => Debug.Log(data);
         public static void LogInfo(object data) => Debug.Log(data);
-        public static void LogMessage(object data) => Debug.Log(data);
         public static void LogWarning(object data) => Debug.LogWarning(data);
         public static void LogError(object data) => Debug.LogError(data);
     }
@@ -50,10 +48,8 @@ namespace Jotunn
 
 namespace Jotunn.Extensions
 {
-    public static class GameObjectExtensions
-    {
-        public static T GetOrAddComponent<T>(this GameObject go) where T : Component => go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
+    /// <summary>The plug-in imports this namespace; none of its extensions are called.</summary>
+    public static class GameObjectExtensions { }
 }
 
 namespace Jotunn.Utils
@@ -84,8 +80,8 @@ namespace Jotunn.Utils
 
 namespace Jotunn.Configs
 {
-    public static class PieceTables { public const string Hammer = "_HammerPieceTable"; public const string Cultivator = "_CultivatorPieceTable"; }
-    public static class PieceCategories { public const string Misc = "Misc"; public const string Crafting = "Crafting"; public const string Building = "BuildingWorkbench"; public const string Furniture = "Furniture"; }
+    public static class PieceTables { public const string Hammer = "_HammerPieceTable"; }
+    public static class PieceCategories { public const string Misc = "Misc"; }
 
     public class RequirementConfig
     {
@@ -321,7 +317,6 @@ namespace Jotunn.Managers
         public static bool InputBlocked { get; private set; }
         public Color ValheimOrange { get; } = new Color(1f, 0.631f, 0.235f, 1f);
         public Font AveriaSerifBold { get; } = new Font("AveriaSerifLibre-Bold");
-        public Font AveriaSerif { get; } = new Font("AveriaSerifLibre-Regular");
 
         internal void CreateCanvas()
         {

@@ -33,12 +33,8 @@ namespace UnityEngine
         internal static void EndFrame() { }
         public static bool GetKey(KeyCode k) => Held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => Down.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => false;
-        public static bool GetMouseButton(int b) => Held.Contains(KeyCode.Mouse0 + b);
-        public static bool GetMouseButtonDown(int b) => Down.Contains(KeyCode.Mouse0 + b);
         public static bool anyKeyDown => Down.Count > 0;
         public static Vector3 mousePosition { get; set; }
-        public static float GetAxis(string axis) => 0f;
     }
 
     public static class Screen
@@ -78,15 +74,7 @@ namespace UnityEngine
             clipping = other.clipping; fontStyle = other.fontStyle; padding = other.padding;
             normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
         }
-        // A rough measure: 0.55 em a character, one line per newline.
-        public Vector2 CalcSize(GUIContent c)
-        {
-            string[] lines = (c.text ?? "").Split('\n');
-            int longest = 0;
-            foreach (string l in lines) longest = Math.Max(longest, l.Length);
-            float em = fontSize > 0 ? fontSize : 13;
-            return new Vector2(longest * em * 0.55f, lines.Length * em * 1.2f);
-        }
+        // A rough measure: 0.55 em a character.
         public float CalcHeight(GUIContent c, float width)
         {
             float em = fontSize > 0 ? fontSize : 13;
@@ -117,7 +105,6 @@ namespace UnityEngine
         public Vector2 mousePosition;
         public Vector2 delta;
         public int button;
-        public KeyCode keyCode;
         public static Event current { get; set; } = new Event();
         public void Use() { type = EventType.Used; }
     }
@@ -129,7 +116,6 @@ namespace UnityEngine
         public static readonly List<Item> Drawn = new List<Item>();
         public static Color color { get; set; } = Color.white;
         public static Color contentColor { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
         public static GUISkin skin { get; } = new GUISkin();
         public static int depth { get; set; }
         internal static void BeginFrame() { Drawn.Clear(); }

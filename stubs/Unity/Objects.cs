@@ -7,7 +7,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
     public enum FindObjectsSortMode { None, InstanceID }
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
     public enum Space { World, Self }
@@ -18,7 +17,6 @@ namespace UnityEngine
         readonly int _id = _nextId++;
         internal bool _destroyed;
         public virtual string name { get; set; } = "";
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => _id;
 
         static bool IsNull(Object o) => o is null || o._destroyed;
@@ -241,8 +239,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value); }
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => _children.Count;
-        public Transform GetChild(int i) => _children[i];
         public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -258,10 +254,6 @@ namespace UnityEngine
             if (worldPositionStays) { position = wp; rotation = wr; }
             if (!wasActive && gameObject != null && gameObject.activeInHierarchy) EngineLoop.Activate(gameObject);
         }
-        public void SetAsLastSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Add(this); } }
-        public void SetAsFirstSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Insert(0, this); } }
-        public void SetSiblingIndex(int i) { if (_parent != null) { _parent._children.Remove(this); _parent._children.Insert(Math.Min(Math.Max(i, 0), _parent._children.Count), this); } }
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t._parent) if (t == p) return true; return false; }
         public Transform Find(string path)
         {
@@ -273,7 +265,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public void DetachChildren() { foreach (Transform c in _children.ToArray()) c.SetParent(null); }
 
         public Vector3 position
         {
@@ -297,9 +288,6 @@ namespace UnityEngine
             Vector3 s = lossyScale, d = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : d.x / s.x, s.y == 0 ? 0 : d.y / s.y, s.z == 0 ? 0 : d.z / s.z);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void LookAt(Vector3 target) { Vector3 d = target - position; if (d.sqrMagnitude > 1e-8f) rotation = Quaternion.LookRotation(d); }
         public void LookAt(Transform target) => LookAt(target.position);
         public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
@@ -335,7 +323,6 @@ namespace UnityEngine
         internal float _seconds;
         public WaitForSecondsRealtime(float seconds) { _seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public class MonoBehaviour : Behaviour
@@ -350,20 +337,14 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine c) { if (c != null) { c._done = true; EngineLoop.Coroutines.Remove(c); } }
         public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in EngineLoop.Coroutines.Where(c => c._routine == routine).ToList()) StopCoroutine(c); }
-        public void StopAllCoroutines() { foreach (Coroutine c in EngineLoop.Coroutines.Where(c => c._owner == this).ToList()) StopCoroutine(c); }
         public void Invoke(string method, float delay) => EngineLoop.Schedule(Time.time + delay, () => { if (this) EngineLoop.SendMessage(this, method); });
-        public bool useGUILayout { get; set; } = true;
     }
 
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
         public static float deltaTime { get; internal set; } = 1f / 30f;
-        public static float unscaledDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
 
@@ -608,6 +589,5 @@ namespace UnityEngine
         public static void LogWarning(object m) => Logged?.Invoke("[Warning] " + m);
         public static void LogError(object m) => Logged?.Invoke("[Error] " + m);
         public static void LogException(Exception e) => Logged?.Invoke("[Error] " + e);
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
     }
 }

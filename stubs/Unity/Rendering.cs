@@ -24,7 +24,6 @@ namespace UnityEngine
         readonly Dictionary<string, object> _props = new Dictionary<string, object>();
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = (int)RenderQueue.Geometry;
-        public Texture mainTexture { get; set; }
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
         public Material(Material source) { shader = source.shader; name = source.name; renderQueue = source.renderQueue; foreach (var kv in source._props) _props[kv.Key] = kv.Value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
@@ -34,9 +33,7 @@ namespace UnityEngine
         public void SetFloat(string p, float v) => _props[p] = v;
         public float GetFloat(string p) => _props.TryGetValue(p, out object v) && v is float f ? f : 0f;
         public void SetInt(string p, int v) => _props[p] = (float)v;
-        public void SetTexture(string p, Texture t) => _props[p] = t;
         public void EnableKeyword(string k) => _props["kw:" + k] = true;
-        public void DisableKeyword(string k) => _props.Remove("kw:" + k);
     }
 
     public class Texture : Object
@@ -58,7 +55,6 @@ namespace UnityEngine
         {
             this.width = width; this.height = height; _pixels = new Color[Math.Max(0, width * height)];
         }
-        public bool isReadable => true;
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
         public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? _pixels[y * width + x] : Color.clear;
         public void SetPixels(Color[] colors) { Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length)); }
@@ -118,14 +114,12 @@ namespace UnityEngine
     {
         public Vector3 origin, direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float d) => origin + direction * d;
     }
 
     public static class ColorUtility
     {
         static string Hex(float c) => Mathf.RoundToInt(Mathf.Clamp01(c) * 255f).ToString("X2");
         public static string ToHtmlStringRGB(Color c) => Hex(c.r) + Hex(c.g) + Hex(c.b);
-        public static string ToHtmlStringRGBA(Color c) => Hex(c.r) + Hex(c.g) + Hex(c.b) + Hex(c.a);
         public static bool TryParseHtmlString(string s, out Color color)
         {
             color = Color.white;
@@ -170,11 +164,9 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public Material sharedMaterial { get => _materials.FirstOrDefault(); set => _materials = value == null ? new Material[0] : new[] { value }; }
-        public Material[] sharedMaterials { get => _materials; set => _materials = value ?? new Material[0]; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public Material[] materials { get => _materials; set => _materials = value ?? new Material[0]; }
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
@@ -184,10 +176,8 @@ namespace UnityEngine
         public int positionCount { get => _points.Length; set => Array.Resize(ref _points, value); }
         public void SetPosition(int i, Vector3 p) => _points[i] = p;
         public Vector3 GetPosition(int i) => _points[i];
-        public void SetPositions(Vector3[] ps) { positionCount = ps.Length; Array.Copy(ps, _points, ps.Length); }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public bool useWorldSpace { get; set; } = true;
@@ -202,14 +192,11 @@ namespace UnityEngine
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public float minVertexDistance { get; set; } = 0.1f;
         public int numCapVertices { get; set; }
-        public bool emitting { get; set; } = true;
         public void Clear() { }
     }
     public enum LightType { Spot, Directional, Point }
     public enum LightShadows { None, Hard, Soft }
-    public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
     public class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
@@ -217,7 +204,6 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
-        public LightRenderMode renderMode { get; set; }
     }
     public class ParticleSystem : Component
     {
@@ -233,14 +219,12 @@ namespace UnityEngine
         public string name;
         public AnimatorControllerParameterType type;
     }
-    public class RuntimeAnimatorController : Object { }
     public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
     /// <summary>Keeps its parameters; a trigger set stays until the next frame's read.</summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
@@ -251,16 +235,11 @@ namespace UnityEngine
         public bool GetBool(string n) => _values.TryGetValue(n, out object v) && v is bool b && b;
         public void SetFloat(string n, float v) => _values[n] = v;
         public float GetFloat(string n) => _values.TryGetValue(n, out object v) && v is float f ? f : 0f;
-        public void SetInteger(string n, int v) => _values[n] = v;
-        public int GetInteger(string n) => _values.TryGetValue(n, out object v) && v is int i ? i : 0;
         public void Play(string state) { }
-        public void CrossFade(string state, float t) { }
-        public void Rebind() { }
         public void Update(float dt) { }
     }
 
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum RigidbodyConstraints { None = 0, FreezeRotation = 112, FreezeAll = 126 }
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
@@ -268,9 +247,7 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
-        public bool detectCollisions { get; set; } = true;
         public float mass { get; set; } = 1f;
-        public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public void MovePosition(Vector3 p) { transform.position = p; }
         public void AddForce(Vector3 f) => AddForce(f, ForceMode.Force);
@@ -287,9 +264,9 @@ namespace UnityEngine
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
     public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
+    public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } }
     public class SphereCollider : Collider { public float radius { get; set; } = 0.5f; }
     public class CapsuleCollider : Collider { public float radius { get; set; } = 0.5f; public float height { get; set; } = 2f; }
-    public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } public bool convex { get; set; } }
 
     public struct RaycastHit
     {

@@ -36,15 +36,6 @@ namespace UnityEngine
                 return new Rect(-size.x * pivot.x, -size.y * pivot.y, size.x, size.y);
             }
         }
-        public enum Axis { Horizontal, Vertical }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 parentSize = parent is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
-            Vector2 d = sizeDelta;
-            if (axis == Axis.Horizontal) d.x = size - (anchorMax.x - anchorMin.x) * parentSize.x;
-            else d.y = size - (anchorMax.y - anchorMin.y) * parentSize.y;
-            sizeDelta = d;
-        }
     }
 
 }
@@ -52,7 +43,6 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public class UnityEvent
     {
@@ -63,14 +53,6 @@ namespace UnityEngine.Events
         public void Invoke() { foreach (UnityAction a in _listeners.ToArray()) a(); }
     }
 
-    public class UnityEvent<T0>
-    {
-        readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> a) => _listeners.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => _listeners.Remove(a);
-        public void RemoveAllListeners() => _listeners.Clear();
-        public void Invoke(T0 v) { foreach (UnityAction<T0> a in _listeners.ToArray()) a(v); }
-    }
 }
 
 namespace UnityEngine.EventSystems
@@ -108,15 +90,11 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
         public virtual Material material { get; set; }
     }
-    public class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; }
 
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
     public class Font : Object { public Font() { } public Font(string name) { this.name = name; } }
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text { get; set; } = "";
         public int fontSize { get; set; } = 14;
@@ -127,22 +105,14 @@ namespace UnityEngine.UI
         public bool resizeTextForBestFit { get; set; }
         public int resizeTextMinSize { get; set; } = 10;
         public int resizeTextMaxSize { get; set; } = 40;
-        public float lineSpacing { get; set; } = 1f;
-        public HorizontalWrapMode horizontalOverflow { get; set; }
-        public VerticalWrapMode verticalOverflow { get; set; }
-        public float preferredWidth => text.Length * fontSize * 0.55f;
-        public float preferredHeight => text.Split('\n').Length * fontSize * 1.2f;
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
-        public float fillAmount { get; set; } = 1f;
-        public FillMethod fillMethod { get; set; }
     }
 
     public struct ColorBlock
@@ -163,7 +133,6 @@ namespace UnityEngine.UI
         public Graphic targetGraphic { get; set; }
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Navigation navigation { get; set; }
-        public bool IsInteractable() => interactable && enabled;
         public virtual void Select() { EventSystem.current.SetSelectedGameObject(gameObject); }
     }
 
@@ -171,14 +140,6 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-    }
-
-    public class Toggle : Selectable
-    {
-        public class ToggleEvent : UnityEvent<bool> { }
-        bool _isOn;
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public bool isOn { get => _isOn; set { if (_isOn == value) return; _isOn = value; onValueChanged.Invoke(value); } }
     }
 
     public class Shadow : UIBehaviour
