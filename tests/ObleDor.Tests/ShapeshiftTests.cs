@@ -6,24 +6,17 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public class ShapeshiftTests : PluginTest, IDisposable
+    public class ShapeshiftTests : PluginTest
     {
         readonly Player _player = Boot.Instance.Player;
 
         public ShapeshiftTests()
         {
-            ShapeshiftSystem.ExitForm(_player, silent: true);
-            ClassSystem.SetClass(_player, PlayerClass.None);
-            _player.m_customData.Clear();
             ClassSystem.SetClass(_player, PlayerClass.Druid);
             BranchSystem.SetBranch(_player, 0);
             ClassSystem.AddXp(_player, 20000);
-            _player.transform.position = Vector3.zero;
-            _player.m_body.velocity = Vector3.zero;
             _player.AddStamina(1000f);
         }
-
-        public void Dispose() => ShapeshiftSystem.ExitForm(_player, silent: true);
 
         void Cast(string spell)
         {

@@ -7,7 +7,7 @@ using Xunit;
 namespace ObleDor.Tests
 {
     [Collection("Plug-in")]
-    public sealed class SummonTests : PluginTest, IDisposable
+    public sealed class SummonTests : PluginTest
     {
         readonly Player _player = Boot.Instance.Player;
 
@@ -51,12 +51,6 @@ namespace ObleDor.Tests
             hit.m_damage.m_blunt = blunt;
             hit.SetAttacker(attacker);
             return hit;
-        }
-
-        public void Dispose()
-        {
-            foreach (Character c in Character.GetAllCharacters().Where(c => !c.IsPlayer()).ToList()) UnityEngine.Object.Destroy(c.gameObject);
-            Boot.Frames(1);
         }
 
         [Fact]
