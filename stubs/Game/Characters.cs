@@ -216,8 +216,9 @@ public class Character : MonoBehaviour
         if (p.y <= ground) { p.y = ground; v = new Vector3(v.x, 0f, v.z) * Math.Max(0f, 1f - 8f * Time.deltaTime); }
         transform.position = p;
         if (m_body != null) m_body.velocity = v;
-        if (wasAirborne && IsOnGround()) Landed();
-        if (IsOnGround()) m_maxAirAltitude = transform.position.y;
+        bool onGround = p.y <= ground + 0.05f;
+        if (wasAirborne && onGround) Landed();
+        if (onGround) m_maxAirAltitude = transform.position.y;
         else m_maxAirAltitude = Math.Max(m_maxAirAltitude, transform.position.y);
     }
 
