@@ -164,6 +164,7 @@ public class Character : MonoBehaviour
     public string m_name = "";
     public Faction m_faction = Faction.ForestMonsters;
     public bool m_boss;
+    public string m_defeatSetGlobalKey = "";
     public float m_health = 100f;
     public float m_walkSpeed = 2f, m_runSpeed = 5f;
     public ZNetView m_nview;
@@ -292,6 +293,7 @@ public class Character : MonoBehaviour
     protected virtual void OnDeath()
     {
         m_onDeath?.Invoke();
+        if (!string.IsNullOrEmpty(m_defeatSetGlobalKey) && ZoneSystem.instance != null) ZoneSystem.instance.SetGlobalKey(m_defeatSetGlobalKey);
         CharacterDrop drop = GetComponent<CharacterDrop>();
         if (drop != null) drop.OnDeath();
         if (ZNetScene.instance != null) ZNetScene.instance.Destroy(gameObject); else Destroy(gameObject);

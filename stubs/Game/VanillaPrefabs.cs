@@ -77,8 +77,10 @@ static class VanillaPrefabs
             ("Charred_Melee", 700f, Character.Faction.Undead), ("Charred_Archer", 500f, Character.Faction.Undead), ("Charred_Mage", 600f, Character.Faction.Undead), ("Charred_Twitcher_Summoned", 30f, Character.Faction.Undead),
             ("Morgen", 2500f, Character.Faction.Demon), ("Asksvin", 500f, Character.Faction.AnimalsVeg), ("FallenValkyrie", 3000f, Character.Faction.Undead), ("BlobLava", 300f, Character.Faction.Demon) })
             Creature(name, health, faction);
-        foreach (var (name, health) in new[] { ("Eikthyr", 500f), ("gd_king", 2500f), ("Bonemass", 5000f), ("Dragon", 7500f), ("GoblinKing", 10000f), ("SeekerQueen", 12500f), ("Fader", 20000f) })
-            Creature(name, health, Character.Faction.Boss, boss: true);
+        // Bosses: each death sets its world key.
+        foreach (var (name, health, key) in new[] { ("Eikthyr", 500f, "defeated_eikthyr"), ("gd_king", 2500f, "defeated_gdking"), ("Bonemass", 5000f, "defeated_bonemass"), ("Dragon", 7500f, "defeated_dragon"),
+            ("GoblinKing", 10000f, "defeated_goblinking"), ("SeekerQueen", 12500f, "defeated_queen"), ("Fader", 20000f, "defeated_fader") })
+            Creature(name, health, Character.Faction.Boss, boss: true).GetComponent<Character>().m_defeatSetGlobalKey = key;
 
         // Projectiles and effects.
         foreach (string pr in new[] { "ancientbarkspear_projectile", "bronzespear_projectile", "staff_lightning_projectile", "oozebomb_projectile", "GoblinSpear_projectile", "Imp_fireball_projectile", "staff_iceshard_projectile", "projectile_meteor_fader", "projectile_meteor", "arrow_wood_projectile", "bolt_carapace_projectile", "staff_fireball_projectile" })

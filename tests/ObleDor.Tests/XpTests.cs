@@ -157,13 +157,17 @@ namespace ObleDor.Tests
         {
             Mage(ClassSystem.XpThreshold(10) - 100);
             int shown = Shown.Count;
-            Kill(Spawn("Eikthyr"));
-            Assert.Equal(10, ClassSystem.GetLevel(P));
-            Assert.Equal(new[]
+            try
             {
-                "[TopLeft] +189 class XP", "[Center] Class level 10!", "[Center] New ability unlocked: Ring of Fire!",
-                "[Center] Talent point available! Pray at the temple to choose.",
-            }, Since(shown));
+                Kill(Spawn("Eikthyr"));
+                Assert.Equal(10, ClassSystem.GetLevel(P));
+                Assert.Equal(new[]
+                {
+                    "[TopLeft] +189 class XP", "[Center] Class level 10!", "[Center] New ability unlocked: Ring of Fire!",
+                    "[Center] Talent point available! Pray at the temple to choose.",
+                }, Since(shown));
+            }
+            finally { Ungate("defeated_eikthyr"); }
         }
 
         [Fact]
@@ -181,7 +185,7 @@ namespace ObleDor.Tests
             Assert.DoesNotContain(got, m => m.Contains("+0"));
         }
 
-        // Job 3: with the boss gate, XP stops below level 11 until Eikthyr's key is set.
+        // Job 3: with the boss gate, XP stops below level 11 until Eikthyr falls.
         [Fact]
         public void BossGateHoldsXpUntilTheBossFalls()
         {
@@ -196,7 +200,7 @@ namespace ObleDor.Tests
                 Assert.Equal(ClassSystem.XpThreshold(11) - 1, Xp);
                 Assert.Contains("[TopLeft] Defeat Eikthyr to raise the class level cap", Since(shown));
 
-                Gate(LevelGateMode.Bosses, "defeated_eikthyr");
+                Boot.Seconds(1.1f); // Eikthyr's death set its world key; the boss tier is read again
                 Kill(Spawn("Greydwarf"));
                 Assert.Equal(ClassSystem.XpThreshold(11) + 4, Xp);
             }
