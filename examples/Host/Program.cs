@@ -114,6 +114,17 @@ static class Program
                 if (player.EatFood(meal)) player.GetInventory().RemoveOneItem(meal);
                 Frame();
                 break;
+            case "drag":
+                float[] at = words.Skip(1).Select(w => float.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                Event.Send(EventType.MouseDown, new Vector2(at[0], at[1]));
+                Frame();
+                Event.Send(EventType.MouseDrag, new Vector2(at[2], at[3]));
+                Frame();
+                Frame(); // held still: what the HUD shows before the release
+                PrintHud();
+                Event.Send(EventType.MouseUp, new Vector2(at[2], at[3]));
+                Frame();
+                break;
             case "pad":
                 ZInput.Press(rest.Split('+'));
                 Frame();
@@ -152,8 +163,13 @@ static class Program
                 if (!string.IsNullOrWhiteSpace(t.text)) System.Console.WriteLine((onButton ? "  [" + t.text.Replace("\n", " / ") + "]" : "  " + t.text.Replace("\n", " / ")));
             }
         }
+        PrintHud();
+    }
+
+    static void PrintHud()
+    {
         foreach (GUI.Item item in GUI.Drawn.Where(i => !string.IsNullOrWhiteSpace(i.Text)))
-            System.Console.WriteLine("hud: " + item.Text.Replace("\n", " / "));
+            System.Console.WriteLine("hud: " + item.Text.Replace("\n", " / ") + $" @ {item.Rect.x:0},{item.Rect.y:0}");
     }
 
     static void Flush()

@@ -51,6 +51,8 @@ public class InventoryGui : MonoBehaviour
     public static InventoryGui instance;
     bool _visible;
     void Awake() { instance = this; }
+    // The inventory key (Tab) opens and closes it.
+    void Update() { if (Input.GetKeyDown(KeyCode.Tab)) _visible = !_visible; }
     public static bool IsVisible() => instance != null && instance._visible;
     public void Show() { _visible = true; }
     public void Hide() { _visible = false; }

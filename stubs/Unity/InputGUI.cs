@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's input (KeyCode, Input) and immediate-mode GUI (GUI, GUIStyle, Event, Screen): keys are set by the host for one frame, and what GUI draws is kept for the frame.
+// Stand-in for the Unity engine's input (KeyCode, Input) and immediate-mode GUI (GUI, GUIStyle, Event, Screen): keys and mouse events are set by the host for one frame, and what GUI draws is kept for the frame.
 using System;
 using System.Collections.Generic;
 
@@ -106,6 +106,10 @@ namespace UnityEngine
         public Vector2 delta;
         public int button;
         public static Event current { get; set; } = new Event();
+        static Event _next;
+        /// <summary>The host sends one mouse event for the next frame's OnGUI; later frames repaint with the mouse where it was left.</summary>
+        public static void Send(EventType type, Vector2 at) { _next = new Event { type = type, mousePosition = at }; }
+        internal static void BeginFrame() { current = _next ?? new Event { mousePosition = current.mousePosition }; _next = null; }
         public void Use() { type = EventType.Used; }
     }
 
@@ -118,7 +122,7 @@ namespace UnityEngine
         public static Color contentColor { get; set; } = Color.white;
         public static GUISkin skin { get; } = new GUISkin();
         public static int depth { get; set; }
-        internal static void BeginFrame() { Drawn.Clear(); }
+        internal static void BeginFrame() { Drawn.Clear(); Event.BeginFrame(); }
         public static void Label(Rect r, string text) => Drawn.Add(new Item { Rect = r, Text = text });
         public static void Label(Rect r, string text, GUIStyle style) => Label(r, text);
         public static void Label(Rect r, GUIContent content, GUIStyle style) => Label(r, content.text);

@@ -85,7 +85,7 @@ namespace ObleDor.Tests
             Vector2 grab = new Vector2(key.center.x, key.yMax + 20f);
             Drag(grab, grab + new Vector2(120f, -40f));
             Assert.Equal(0f, ClassiPlugin.HudOffsetX.Value);
-            InventoryGui.instance.Show();
+            Boot.Press(KeyCode.Tab);
             try
             {
                 Drag(grab, grab + new Vector2(120f, -40f));
@@ -101,8 +101,7 @@ namespace ObleDor.Tests
             }
             finally
             {
-                InventoryGui.instance.Hide();
-                Event.current = new Event();
+                Boot.Press(KeyCode.Tab);
                 ClassiPlugin.HudOffsetX.Value = 0f;
                 ClassiPlugin.HudOffsetY.Value = 0f;
                 ClassiPlugin.AbilityBarScale.Value = 1f;
@@ -113,7 +112,7 @@ namespace ObleDor.Tests
         {
             foreach ((EventType type, Vector2 at) in new[] { (EventType.MouseDown, from), (EventType.MouseDrag, to), (EventType.MouseUp, to) })
             {
-                Event.current = new Event { type = type, mousePosition = at };
+                Event.Send(type, at);
                 Boot.Frames(1);
             }
         }
