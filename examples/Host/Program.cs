@@ -85,6 +85,7 @@ static class Program
                 Character victim = Character.GetAllCharacters().Where(c => c != player && c.gameObject.name.StartsWith(words[1]))
                     .OrderBy(c => Vector3.Distance(c.transform.position, player.transform.position)).FirstOrDefault();
                 if (victim == null) { System.Console.WriteLine("host: no " + words[1] + " nearby"); break; }
+                if (!player.StartAttack(victim, false)) { System.Console.WriteLine("host: the attack did not start"); Frame(); break; }
                 HitData hit = new HitData();
                 hit.m_damage.m_blunt = float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture);
                 hit.m_point = victim.transform.position;
@@ -101,17 +102,18 @@ static class Program
                 Frame();
                 break;
             case "equip":
+            case "eat":
+            case "hover":
                 string name = ObjectDB.instance.GetItemPrefab(words[1])?.GetComponent<ItemDrop>().m_itemData.m_shared.m_name;
                 ItemDrop.ItemData owned = player.GetInventory().GetAllItems().FirstOrDefault(i => i.m_shared.m_name == name);
                 if (owned == null) { System.Console.WriteLine("host: no " + words[1] + " in the inventory"); break; }
-                player.EquipItem(owned);
-                Frame();
-                break;
-            case "eat":
-                string food = ObjectDB.instance.GetItemPrefab(words[1])?.GetComponent<ItemDrop>().m_itemData.m_shared.m_name;
-                ItemDrop.ItemData meal = player.GetInventory().GetAllItems().FirstOrDefault(i => i.m_shared.m_name == food);
-                if (meal == null) { System.Console.WriteLine("host: no " + words[1] + " in the inventory"); break; }
-                if (player.EatFood(meal)) player.GetInventory().RemoveOneItem(meal);
+                if (words[0] == "equip") player.EquipItem(owned);
+                else if (words[0] == "eat") { if (player.EatFood(owned)) player.GetInventory().RemoveOneItem(owned); }
+                else
+                {
+                    InventoryGui.instance.OnHoverItem(owned);
+                    foreach (string l in InventoryGui.instance.m_tooltip.Split('\n')) System.Console.WriteLine("tooltip: " + l);
+                }
                 Frame();
                 break;
             case "drag":
@@ -151,6 +153,9 @@ static class Program
         Player p = Player.m_localPlayer;
         System.Console.WriteLine($"player: {p.GetHealth():0.#}/{p.GetMaxHealth():0.#} health, {p.GetStamina():0.#} stamina, {p.GetEitr():0.#}/{p.GetMaxEitr():0.#} Eitr at {p.transform.position}");
         System.Console.WriteLine("effects: " + string.Join(", ", p.GetSEMan().GetStatusEffects().Select(e => e.name)));
+        System.Console.WriteLine("attached: " + string.Join(", ", p.transform.Cast<Transform>().Select(t => t.gameObject.name + (t.GetComponentInChildren<Light>() != null ? " (light)" : ""))));
+        System.Console.WriteLine("body: " + (p.transform.Find("Visual").GetComponentsInChildren<Renderer>(true).Any(r => r.enabled) ? "shown" : "hidden"));
+        System.Console.WriteLine("guardian powers released: " + string.Join(", ", p.PowersUsed));
         foreach (Character c in Character.GetAllCharacters().Where(c => c != p && Vector3.Distance(c.transform.position, p.transform.position) < 30f))
             System.Console.WriteLine($"creature: {c.gameObject.name} {c.GetHealth():0.#}/{c.GetMaxHealth():0.#} health at {c.transform.position}");
         foreach (Transform panel in GUIManager.CustomGUIFront.transform)
