@@ -127,6 +127,15 @@ static class Program
                 Event.Send(EventType.MouseUp, new Vector2(at[2], at[3]));
                 Frame();
                 break;
+            case "language":
+                Localization.instance.SetLanguage(rest);
+                Frame();
+                break;
+            case "set":
+                string[] setting = words[1].Split('.', 2);
+                Chainloader.PluginInfos.Values.First(p => p.GetType().Assembly.GetName().Name == "ObleDor").Config[setting[0], setting.Length > 1 ? setting[1] : ""].SetSerializedValue(rest.Substring(words[1].Length).Trim());
+                Frame();
+                break;
             case "pad":
                 ZInput.Press(rest.Split('+'));
                 Frame();

@@ -134,6 +134,8 @@ namespace BepInEx.Configuration
         public Type SettingType { get; internal set; }
         public event EventHandler SettingChanged;
         internal void RaiseChanged() => SettingChanged?.Invoke(this, EventArgs.Empty);
+        /// <summary>Sets the value from its .cfg text; text the setting's type can't read throws and changes nothing.</summary>
+        public void SetSerializedValue(string value) => BoxedValue = TomlConvert.FromString(value, SettingType);
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -186,6 +188,8 @@ namespace BepInEx.Configuration
                 if (eq > 0) _stored[(section, line.Substring(0, eq).Trim())] = line.Substring(eq + 1).Trim();
             }
         }
+
+        public ConfigEntryBase this[string section, string key] => _entries.FirstOrDefault(e => e.Section == section && e.Key == key) ?? throw new KeyNotFoundException($"no setting {section}.{key}");
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) => Bind(section, key, defaultValue, new ConfigDescription(description));
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description = null)
