@@ -54,8 +54,6 @@ public class InventoryGui : MonoBehaviour
     // The inventory key (Tab) opens and closes it.
     void Update() { if (Input.GetKeyDown(KeyCode.Tab)) _visible = !_visible; }
     public static bool IsVisible() => instance != null && instance._visible;
-    public void Show() { _visible = true; }
-    public void Hide() { _visible = false; }
     /// <summary>The tooltip of the item the pointer rests on, as the item builds it.</summary>
     public string m_tooltip = "";
     public void OnHoverItem(ItemDrop.ItemData item) { m_tooltip = item != null ? item.GetTooltip() : ""; }
