@@ -176,6 +176,8 @@ static class Program
                 bool onButton = t.transform.parent != null && t.transform.parent.GetComponent<Button>() != null;
                 if (!string.IsNullOrWhiteSpace(t.text)) System.Console.WriteLine((onButton ? "  [" + t.text.Replace("\n", " / ") + "]" : "  " + t.text.Replace("\n", " / ")));
             }
+            foreach (Image i in panel.GetComponentsInChildren<Image>(false).Where(i => !string.IsNullOrEmpty(i.sprite?.name)))
+                System.Console.WriteLine("  image: " + i.sprite.name);
         }
         PrintHud();
     }

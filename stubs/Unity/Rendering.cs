@@ -294,10 +294,22 @@ namespace UnityEngine
 
     public static class ImageConversion
     {
-        /// <summary>Reads the size from a PNG header; pixels are left blank.</summary>
+        /// <summary>Reads the size from a PNG header or a JPEG frame header; pixels are left blank.</summary>
         public static bool LoadImage(Texture2D tex, byte[] data) => LoadImage(tex, data, false);
         public static bool LoadImage(Texture2D tex, byte[] data, bool markNonReadable)
         {
+            if (data != null && data.Length > 3 && data[0] == 0xFF && data[1] == 0xD8)
+            {
+                // JPEG: walk the marker segments to the first start-of-frame (C0..CF but C4, C8, CC).
+                for (int i = 2; i + 8 < data.Length && data[i] == 0xFF; i += 2 + ((data[i + 2] << 8) | data[i + 3]))
+                {
+                    int m = data[i + 1];
+                    if (m < 0xC0 || m > 0xCF || m == 0xC4 || m == 0xC8 || m == 0xCC) continue;
+                    tex.Reinitialize((data[i + 7] << 8) | data[i + 8], (data[i + 5] << 8) | data[i + 6]);
+                    return true;
+                }
+                return false;
+            }
             if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return false;
             int w = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
             int h = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];

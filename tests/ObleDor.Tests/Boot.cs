@@ -82,6 +82,9 @@ namespace ObleDor.Tests
 
         protected static string[] Texts() => GUIManager.CustomGUIFront.GetComponentsInChildren<Text>(false).Select(t => t.text).ToArray();
         protected static string PanelText => string.Join("\n", Texts());
+        /// <summary>The names of the pictures the open panels show.</summary>
+        protected static string[] Pictures() => GUIManager.CustomGUIFront.GetComponentsInChildren<Image>(false)
+            .Where(i => !string.IsNullOrEmpty(i.sprite?.name)).Select(i => i.sprite.name).ToArray();
     }
 
     [CollectionDefinition("Plug-in")]

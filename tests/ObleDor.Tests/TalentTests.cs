@@ -75,6 +75,7 @@ namespace ObleDor.Tests
         {
             Fresh(PlayerClass.Mage);
             OpenPanel();
+            Assert.Equal(new[] { "cdv_talent_bg_Mage_0", "cdv_talent_bg_Mage_1", "cdv_talent_bg_Mage_2" }, Pictures().Where(n => n.StartsWith("cdv_talent")));
             int seen = _boot.Messages.Count;
             Click("Choose Frost");
             Assert.Null(Data(BranchSystem.KeyBranch));
@@ -109,6 +110,17 @@ namespace ObleDor.Tests
             Assert.Contains("[Center] You are now a Flame Summoner!", _boot.Messages.Skip(seen));
             Assert.Contains("SEALED CALLING  /  PYROMANCER", PanelText);
             Assert.NotNull(FindButton("cdv_node_smn_stokeforge"));
+            Assert.Equal(new[] { "cdv_talent_bg_Mage_0", "cdv_talent_calling_bg_flame-summoner" }, Pictures().Where(n => n.StartsWith("cdv_talent")));
+
+            // Before a calling is chosen, each branch of each class shows its third of the atlas and both callings' pictures.
+            foreach (PlayerClass cls in BranchSystem.Defs.Keys)
+                for (int b = 0; b < BranchSystem.Defs[cls].Length; b++)
+                {
+                    Fresh(cls, level: 10, branch: b);
+                    OpenPanel();
+                    Assert.Equal(new[] { $"cdv_talent_bg_{cls}_{b}" }.Concat(BranchSystem.Defs[cls][b].Subs.Select(c => "cdv_talent_calling_bg_" + c.RawName.ToLowerInvariant().Replace(" ", "-"))),
+                        Pictures().Where(n => n.StartsWith("cdv_talent")));
+                }
         }
 
         [Fact]

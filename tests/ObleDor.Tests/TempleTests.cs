@@ -43,6 +43,11 @@ namespace ObleDor.Tests
         public void ChoosingAClassStoresItAndTheCodexListsItsSpells()
         {
             OpenTempleAsNewPlayer();
+            var art = Pictures().ToList();
+            for (int i = 0; i < 6; i++) { Click(">"); art.AddRange(Pictures()); }
+            foreach (string cls in new[] { "mage", "berserker", "necromancer", "druid", "einherjar", "guardian", "ranger" })
+                Assert.Contains("cdv_class_art_" + cls, art);
+            Click(">");
             Click("Choose Mage");
             Assert.Equal(PlayerClass.Mage, ClassSystem.GetClass(_player));
             Assert.Equal("Mage", _player.m_customData["cdv_classe"]);
