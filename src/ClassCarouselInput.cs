@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace ObleDor
 {
-    internal sealed class ClassCarouselInput : MonoBehaviour, IScrollHandler, IBeginDragHandler, IEndDragHandler
+    internal sealed class ClassCarouselInput : MonoBehaviour, IScrollHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         private Vector2 _dragStart;
 
@@ -19,6 +19,8 @@ namespace ObleDor
         }
 
         public void OnBeginDrag(PointerEventData eventData) { _dragStart = eventData.position; }
+
+        public void OnDrag(PointerEventData eventData) { }
 
         public void OnEndDrag(PointerEventData eventData)
         {

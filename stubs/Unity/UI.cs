@@ -69,6 +69,7 @@ namespace UnityEngine.EventSystems
     }
     public interface IEventSystemHandler { }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData e); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData e); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData e); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData e); }
 
