@@ -59,9 +59,9 @@ namespace ObleDor
             if (SpecSystem.IsAlternative(player))
             {
                 // alternative spec: Nature's Fury aura
-                float f = NatureFuryRadius();
-                Network.BroadcastBuff(src, f, "SE_CDV_FuriaNatura", NatureFuryDuration());
-                Network.BuffLocalPlayer(src, f, "SE_CDV_FuriaNatura", NatureFuryDuration());
+                float radius = NatureFuryRadius();
+                Network.BroadcastBuff(src, radius, "SE_CDV_FuriaNatura", NatureFuryDuration());
+                Network.BuffLocalPlayer(src, radius, "SE_CDV_FuriaNatura", NatureFuryDuration());
                 Effects.TryPlayAt(src, "vfx_bush_destroyed", "vfx_Potion_stamina_medium");
                 Effects.TryPlayAt(src, "sfx_offering");
             }

@@ -177,7 +177,7 @@ namespace ObleDor
             { hit.m_damage.m_lightning = damage; }, 60f, null);            // pure lightning, no freeze/burn rider
         }
 
-        private static void CastWrathOfTheGods(Player player, int level)
+        private static void CastMeteorShower(Player player, int level)
         {
             Effects.TryCastAnimation(player, "gpower");
             ClassiPlugin.Instance.StartCoroutine(MeteorRain(player, level));
@@ -471,11 +471,11 @@ namespace ObleDor
             Effects.TryCastAnimation(player, "gpower");
             float dmgMult = TalentSystem.Mult(player, "cry_zeroforce", 1.4f)
                 * (TalentSystem.Has(player, "cry_zero") ? 1.25f : 1f);
-            // The cry_zero talent doubles the fatigue cost from 120 to 240 and adds 25% damage.
-            float fatigueCost = TalentSystem.Has(player, "cry_zero") ? 240f : 120f;
+            // The cry_zero talent doubles the push force from 120 to 240 and adds 25% damage.
+            float pushForce = TalentSystem.Has(player, "cry_zero") ? 240f : 120f;
             int hit = DamageEnemiesAround(player, player.transform.position, 10f,
                 (HitData hitData) => { hitData.m_damage.m_frost = AbsoluteZeroDamage(level) * dmgMult; },
-                fatigueCost, new[] { "fx_iceshard_hit" });
+                pushForce, new[] { "fx_iceshard_hit" });
             Effects.TryPlayAtScaled(player.transform.position, 1.25f, 20f, "fx_fenring_icenova");
             player.Message(MessageHud.MessageType.TopLeft,
                 hit > 0 ? string.Format("Absolute Zero: {0} enemies frozen", hit)

@@ -424,14 +424,14 @@ namespace ObleDor
                     int drain = Progression.DmgInt(Mathf.RoundToInt((mythic ? 11f : 22f) * mult), level);
                     // The life-steal figure shown here leaves out the power multiplier that
                     // CastAscendantOmen and AscendantMythic apply to the heal.
-                    int per = Progression.HealInt(mythic ? 2 : 4, level);
+                    int lifePerHit = Progression.HealInt(mythic ? 2 : 4, level);
                     effect = Loc.F("spell.ascendant.effect.drain", "{0} {1} damage and {2} life stolen per enemy hit",
-                        drain, element, per);
+                        drain, element, lifePerHit);
                     break;
                 case AscendantMode.Companion:
-                    int mend = Progression.DmgInt(Mathf.RoundToInt((mythic ? 9f : 14f) * mult), level);
+                    int companionDamage = Progression.DmgInt(Mathf.RoundToInt((mythic ? 9f : 14f) * mult), level);
                     effect = Loc.F("spell.ascendant.effect.companion", "{0} {1} damage and mends your summons",
-                        mend, element);
+                        companionDamage, element);
                     break;
                 case AscendantMode.Field:
                     effect = Loc.F("spell.ascendant.effect.field", "{0} {1} damage per pulse",

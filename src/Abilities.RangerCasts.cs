@@ -430,15 +430,15 @@ namespace ObleDor
                 if (EnemiesAround(position, radius).Any())
                 {
                     float damage = RangerDamage(baseline, level) * RangerSpecificMult(player, prefix, slot);
-                    float rangerGeneral = TalentSystem.DamageMult(player, "pierce");
+                    float pierceMult = TalentSystem.DamageMult(player, "pierce");
                     DamageEnemiesAround(player, position, radius, hit =>
                     {
                         // Explosive and Venom shares scale by the general pierce talent multiplier
                         // as well. The Venom pierce share and the Snare pierce do not. Example:
-                        // damage 100 with rangerGeneral 1.1 gives Explosive 60.5 fire and 49.5
+                        // damage 100 with pierceMult 1.1 gives Explosive 60.5 fire and 49.5
                         // blunt.
-                        if (kind == RangerTrapKind.Explosive) { hit.m_damage.m_fire = damage * .55f * rangerGeneral; hit.m_damage.m_blunt = damage * .45f * rangerGeneral; }
-                        else if (kind == RangerTrapKind.Venom) { hit.m_damage.m_poison = damage * .65f * rangerGeneral; hit.m_damage.m_pierce = damage * .35f; }
+                        if (kind == RangerTrapKind.Explosive) { hit.m_damage.m_fire = damage * .55f * pierceMult; hit.m_damage.m_blunt = damage * .45f * pierceMult; }
+                        else if (kind == RangerTrapKind.Venom) { hit.m_damage.m_poison = damage * .65f * pierceMult; hit.m_damage.m_pierce = damage * .35f; }
                         else hit.m_damage.m_pierce = damage;
                     }, kind == RangerTrapKind.Snare ? 5f : 75f, kind == RangerTrapKind.Venom ? "vfx_poison" : "vfx_HitSparks");
                     Effects.TryPlayAt(position, kind == RangerTrapKind.Explosive ? new[] { "vfx_blob_attack", "sfx_goblin_bomb" } :

@@ -357,17 +357,17 @@ namespace ObleDor
             {
                 // Wolf and Bjorn names also match creatures tamed by normal play, so these are
                 // despawned only when they carry the cdv_minion mark.
-                bool isGolem = c != null && (c.name.StartsWith("Wolf") || c.name.StartsWith("Bjorn"));
+                bool wolfLike = c != null && (c.name.StartsWith("Wolf") || c.name.StartsWith("Bjorn"));
                 // Only living creatures that are tamed or belong to the player faction are
                 // considered, which leaves wild creatures with matching names untouched.
                 if (c == null || c.IsDead() || (!c.IsTamed() && c.GetFaction() != Character.Faction.Players)) continue;
-                if (!c.name.StartsWith("Skeleton_Friendly") && !c.name.StartsWith("Charred_Twitcher_Summoned") && !c.name.StartsWith(FireImpPrefab) && !c.name.StartsWith("BlobLava") && !c.name.StartsWith("Hatchling") && !c.name.StartsWith("Charred_Melee") && !isGolem) continue;
+                if (!c.name.StartsWith("Skeleton_Friendly") && !c.name.StartsWith("Charred_Twitcher_Summoned") && !c.name.StartsWith(FireImpPrefab) && !c.name.StartsWith("BlobLava") && !c.name.StartsWith("Hatchling") && !c.name.StartsWith("Charred_Melee") && !wolfLike) continue;
                 ZNetView view = c.GetComponent<ZNetView>();
                 var zdo = view != null && view.IsValid() ? view.GetZDO() : null;
                 long owner = zdo != null ? zdo.GetLong("cdv_owner", 0) : 0;
                 // A minion with no owner mark is treated as the local player's and is despawned.
                 if (owner != 0 && owner != mine) continue; // someone else's minion
-                if (isGolem && (zdo == null || zdo.GetInt("cdv_minion", 0) != 1)) continue; // naturally tamed creature
+                if (wolfLike && (zdo == null || zdo.GetInt("cdv_minion", 0) != 1)) continue; // naturally tamed creature
                 DespawnMinion(c);
             }
             // All tracking lists are cleared after the world pass, including the army lists, even

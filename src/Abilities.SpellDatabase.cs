@@ -49,7 +49,7 @@ namespace ObleDor
                 new SpellDef { Name = "Pillar of Flame", UnlockLevel = 35, Cooldown = 18f, StaminaCost = 40f, IconItem = "GoblinTotem",
                     CastAction = CastPillarOfFlame, Describe = lvl => Loc.F("spell.pillar_of_flame.desc", "A meteor crashes on the nearest foe ahead ({0} damage", AdjPillarDamage(lvl)) + (TalentSystem.Has(LP, "pyr_twinpillar") ? ", strikes a second enemy)" : ")") },
                 new SpellDef { Name = "Meteor Shower", UnlockLevel = 45, Cooldown = 60f, StaminaCost = 80f, IconItem = "Obsidian", CastTime = 2.5f,
-                    CastAction = CastWrathOfTheGods, Describe = lvl => Loc.F("spell.meteor_shower.desc", "{0} meteors rain in front of you ({1} damage each)", MeteorCount(), AdjMeteorDamage(lvl)) },
+                    CastAction = CastMeteorShower, Describe = lvl => Loc.F("spell.meteor_shower.desc", "{0} meteors rain in front of you ({1} damage each)", MeteorCount(), AdjMeteorDamage(lvl)) },
             };
             // Summoner path. Its lambdas call the cap and count helpers, such as FireImpCap() and
             // LegionCount(), with no level argument, so those numbers do not vary with lvl.

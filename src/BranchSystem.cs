@@ -1375,7 +1375,7 @@ namespace ObleDor
             // The new nodes share the calling's prefix. For example, "pyr_capstone" becomes "pyr",
             // which gives "pyr_omenforce" through "pyr_asc_efficiency". Every calling therefore
             // needs a distinct capstone prefix, or two callings of a class would add the same ids.
-            string p = sub.CapstoneId.Replace("_capstone", "");
+            string prefix = sub.CapstoneId.Replace("_capstone", "");
 
             // The capstone is moved to row 11 so it sits above the three new rows. Otherwise it
             // would keep row 8 in column 0 and share a cell with the omen power node.
@@ -1388,16 +1388,16 @@ namespace ObleDor
             var added = new[]
             {
                 // the omen row
-                new TalentNode(p + "_omenforce", "Omen Mastery", "Your level 30 path spell gains +6% power per rank", 5, 8, 0, null, null, "YggdrasilWood"),
-                new TalentNode(p + "_omenreach", "Widening Omen", "Your level 30 path spell gains +0.5 m radius per rank", 5, 8, 1, null, null, "Crystal"),
+                new TalentNode(prefix + "_omenforce", "Omen Mastery", "Your level 30 path spell gains +6% power per rank", 5, 8, 0, null, null, "YggdrasilWood"),
+                new TalentNode(prefix + "_omenreach", "Widening Omen", "Your level 30 path spell gains +0.5 m radius per rank", 5, 8, 1, null, null, "Crystal"),
 
                 // the mythic nodes, each gated by the omen node below it
-                new TalentNode(p + "_mythicforce", "Mythic Mastery", "Your level 50 path spell gains +6% power per rank", 5, 9, 0, p + "_omenforce", null, "TrophyDragonQueen"),
-                new TalentNode(p + "_mythicfocus", "Lingering Myth", "Your level 50 path spell gains +0.5 s duration per rank", 5, 9, 1, p + "_omenreach", null, "FlametalNew"),
+                new TalentNode(prefix + "_mythicforce", "Mythic Mastery", "Your level 50 path spell gains +6% power per rank", 5, 9, 0, prefix + "_omenforce", null, "TrophyDragonQueen"),
+                new TalentNode(prefix + "_mythicfocus", "Lingering Myth", "Your level 50 path spell gains +0.5 s duration per rank", 5, 9, 1, prefix + "_omenreach", null, "FlametalNew"),
 
                 // the ascendant tray, each gated by the mythic node below it
-                new TalentNode(p + "_asc_vigor", "Ascendant Vigor", "Both ascendant path spells gain +3% power per rank", 6, 10, 0, p + "_mythicforce", null, "MeadHealthMedium"),
-                new TalentNode(p + "_asc_efficiency", "Divine Reservoir", "Both ascendant path spells cost 3% less stamina per rank", 6, 10, 1, p + "_mythicfocus", null, "MeadStaminaMedium"),
+                new TalentNode(prefix + "_asc_vigor", "Ascendant Vigor", "Both ascendant path spells gain +3% power per rank", 6, 10, 0, prefix + "_mythicforce", null, "MeadHealthMedium"),
+                new TalentNode(prefix + "_asc_efficiency", "Divine Reservoir", "Both ascendant path spells cost 3% less stamina per rank", 6, 10, 1, prefix + "_mythicfocus", null, "MeadStaminaMedium"),
             };
             // Concat builds a new array, and that array replaces the calling's tree. A 17-node
             // calling grows to 23 nodes, and anything that read the old array beforehand still
@@ -1427,9 +1427,9 @@ namespace ObleDor
             // The range is checked against the class the player has now, not the class the value
             // was saved under. A stale index therefore reads as -1 instead of indexing past the
             // end of another class's array.
-            PlayerClass clsData = ClassSystem.GetClass(player);
+            PlayerClass cls = ClassSystem.GetClass(player);
             // A class missing from Defs gives max 0, so every stored value reads as -1.
-            int max = Defs.TryGetValue(clsData, out BranchDef[] b) ? b.Length : 0;
+            int max = Defs.TryGetValue(cls, out BranchDef[] branches) ? branches.Length : 0;
             // Any value outside 0..max-1 is treated as no choice. With three branches, "3" or "-1"
             // both return -1.
             return v < 0 || v >= max ? -1 : v;
@@ -1452,10 +1452,10 @@ namespace ObleDor
         public static BranchDef CurrentBranch(Player player)
         {
             int b = GetBranch(player);
-            PlayerClass clsData = ClassSystem.GetClass(player);
+            PlayerClass cls = ClassSystem.GetClass(player);
             // GetBranch has already bounded b by this same class's array length, so defs[b] cannot
             // go out of range.
-            return b < 0 || !Defs.TryGetValue(clsData, out BranchDef[] defs) ? null : defs[b];
+            return b < 0 || !Defs.TryGetValue(cls, out BranchDef[] defs) ? null : defs[b];
         }
 
         /// <summary>
@@ -1478,16 +1478,16 @@ namespace ObleDor
         {
             // A stored but invalid value reads as -1 here, so it can be overwritten by a new pick.
             if (player == null || GetBranch(player) >= 0) return;
-            PlayerClass clsData = ClassSystem.GetClass(player);
+            PlayerClass cls = ClassSystem.GetClass(player);
             // The choice is refused for an unknown class, an out-of-range index, or a branch
             // flagged ComingSoon. In each case nothing is stored and no message is shown.
-            if (!Defs.TryGetValue(clsData, out BranchDef[] b) || index < 0 || index >= b.Length || b[index].ComingSoon) return;
+            if (!Defs.TryGetValue(cls, out BranchDef[] branches) || index < 0 || index >= branches.Length || branches[index].ComingSoon) return;
             // m_customData holds strings, so the index is stored as text and parsed again by
             // GetBranch.
             player.m_customData[KeyBranch] = index.ToString();
             // The branch name is formatted into a localized template. The English string is the
             // fallback text.
-            player.Message(MessageHud.MessageType.Center, Loc.F("ui.branch.embraced", "You embrace the {0}!", b[index].Name));
+            player.Message(MessageHud.MessageType.Center, Loc.F("ui.branch.embraced", "You embrace the {0}!", branches[index].Name));
             // Both effects play at the player's position after the choice is already saved.
             Effects.TryPlayAt(player.transform.position, "vfx_odin_despawn");
             Effects.TryPlayAt(player.transform.position, "sfx_offering");

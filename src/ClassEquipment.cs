@@ -477,10 +477,10 @@ namespace ObleDor
 
             Texture2D texture = source.texture;
             Rect rect = source.textureRect;
-            int x = Mathf.RoundToInt(rect.width);
-            int y = Mathf.RoundToInt(rect.height);
+            int width = Mathf.RoundToInt(rect.width);
+            int height = Mathf.RoundToInt(rect.height);
 
-            if (x <= 0 || y <= 0)
+            if (width <= 0 || height <= 0)
             {
                 return null;
             }
@@ -497,15 +497,15 @@ namespace ObleDor
 
                 // The blit goes through a render texture so the source atlas need not be readable;
                 // ReadPixels then copies from the active target.
-                temporary = RenderTexture.GetTemporary(x, y, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Linear);
+                temporary = RenderTexture.GetTemporary(width, height, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Linear);
                 Graphics.Blit(texture, temporary, scale, offset);
                 RenderTexture.active = temporary;
 
-                Texture2D result = new Texture2D(x, y, TextureFormat.RGBA32, false);
+                Texture2D result = new Texture2D(width, height, TextureFormat.RGBA32, false);
                 result.name = texture.name + "_wotg";
                 result.filterMode = texture.filterMode;
                 result.wrapMode = TextureWrapMode.Clamp;
-                result.ReadPixels(new Rect(0f, 0f, x, y), 0, 0);
+                result.ReadPixels(new Rect(0f, 0f, width, height), 0, 0);
 
                 Color[] pixels = result.GetPixels();
 
@@ -516,13 +516,13 @@ namespace ObleDor
 
                 if (classes != null && classes.Length > 0)
                 {
-                    Stamp(pixels, x, y, classes);
+                    Stamp(pixels, width, height, classes);
                 }
 
                 result.SetPixels(pixels);
                 result.Apply(false, false);
 
-                return Sprite.Create(result, new Rect(0f, 0f, x, y), new Vector2(0.5f, 0.5f), source.pixelsPerUnit);
+                return Sprite.Create(result, new Rect(0f, 0f, width, height), new Vector2(0.5f, 0.5f), source.pixelsPerUnit);
             }
             catch (Exception ex)
             {

@@ -440,9 +440,9 @@ namespace ObleDor
 
             // Summary and ability book form a balanced two-column view on wide
             // panels.
-            float left = _panelHeight / 2f + listTop - 8f;
+            float columnTop = _panelHeight / 2f + listTop - 8f;
             float bottom = -_panelHeight / 2f + 96f;
-            float columnHeight = left - bottom;
+            float columnHeight = columnTop - bottom;
             // The artwork summary column appears only at 900px width or more. Below that the spell
             // book takes the full content width.
             bool useSummaryColumn = _panelWidth >= 900f;
@@ -453,7 +453,7 @@ namespace ObleDor
             // The summary, gap and book are centred as one group. Example: width 1380 gives
             // content 1298, summary 430 after clamping, gap 28, book 840, and groupStart -649.
             float groupStart = -(summaryWidth + summaryGap + bookWidth) / 2f;
-            float columnCenterY = (left + bottom) / 2f;
+            float columnCenterY = (columnTop + bottom) / 2f;
             if (useSummaryColumn)
             {
                 DrawGuideArtwork(presentation,

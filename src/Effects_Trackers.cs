@@ -214,7 +214,7 @@ namespace ObleDor
         /// Vigor-style ranks from many lines are summed first and then added to the Lifebinder,
         /// Renewal and Venomblood ranks, each worth 5% health regen.
         /// </summary>
-        public override void ModifyHealthRegen(ref float regenMultiplier) { int alertf = TalentRank("ws_endurance") + TalentRank("ww_vigor") + TalentRank("ww_vigor2") + TalentRank("wb_vigor") + TalentRank("wd_vigor") + TalentRank("sk_vigor") + TalentRank("bm_vigor") + TalentRank("rs_vigor") + TalentRank("lif_vigor") + TalentRank("gk_vigor"); regenMultiplier *= 1f + 0.05f * (TalentRank("dru_lifebinder") + TalentRank("lk_renewal") + TalentRank("tw_venomblood") + alertf); } // Lifebinder, Renewal, Venomblood and Vigor ranks: health regen
+        public override void ModifyHealthRegen(ref float regenMultiplier) { int vigorRanks = TalentRank("ws_endurance") + TalentRank("ww_vigor") + TalentRank("ww_vigor2") + TalentRank("wb_vigor") + TalentRank("wd_vigor") + TalentRank("sk_vigor") + TalentRank("bm_vigor") + TalentRank("rs_vigor") + TalentRank("lif_vigor") + TalentRank("gk_vigor"); regenMultiplier *= 1f + 0.05f * (TalentRank("dru_lifebinder") + TalentRank("lk_renewal") + TalentRank("tw_venomblood") + vigorRanks); } // Lifebinder, Renewal, Venomblood and Vigor ranks: health regen
         public override void ModifyArmorMods(ref float armorMods) => armorMods += 4f * (TalentRank("dru_barkskin") + TalentRank("dru_hardbark") + TalentRank("lk_guard") + TalentRank("tw_hide") + TalentRank("sk_hide") + TalentRank("bm_hide") + TalentRank("rs_thickhide") + TalentRank("lif_hide")) + 5f * TalentRank("gk_hide");
         /// <summary>
         /// Clamped to 0.3–1 so drain never falls below 30% and high ranks cannot make it negative;

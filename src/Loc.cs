@@ -38,7 +38,7 @@ namespace ObleDor
             get
             {
                 EnsureLoaded();
-                return _loaded;
+                return _loadedLanguage;
             }
         }
 
@@ -75,7 +75,7 @@ namespace ObleDor
             catch (FormatException)
             {
                 // A botched placeholder in a contributor file must not take the tooltip down with it.
-                Logger.LogWarning($"Localization: placeholders of '{key}' are wrong in {_loaded}, using English");
+                Logger.LogWarning($"Localization: placeholders of '{key}' are wrong in {_loadedLanguage}, using English");
                 // The English text can be malformed too, so a second failure returns it
                 // unformatted rather than throwing.
                 try { return string.Format(CultureInfo.InvariantCulture, english, args); }
@@ -128,7 +128,7 @@ namespace ObleDor
             // the loop then drops: "á" becomes "a" plus a mark.
             string decomposed = english.Normalize(NormalizationForm.FormD);
             var builder = new StringBuilder(decomposed.Length);
-            bool glued = false;
+            bool pendingSeparator = false;
             foreach (char c in decomposed)
             {
                 // Only non-spacing marks are dropped; a precomposed letter without a decomposition
@@ -139,11 +139,11 @@ namespace ObleDor
                 {
                     // A run of separators becomes one underscore, and leading or trailing ones
                     // produce none: " Fire  Bolt! " gives "fire_bolt".
-                    if (glued && builder.Length > 0) builder.Append('_');
-                    glued = false;
+                    if (pendingSeparator && builder.Length > 0) builder.Append('_');
+                    pendingSeparator = false;
                     builder.Append(char.ToLowerInvariant(c));
                 }
-                else glued = true;
+                else pendingSeparator = true;
             }
             return builder.ToString();
         }
@@ -287,20 +287,20 @@ namespace ObleDor
             // EnsureLoaded runs from T, F and Current; the flag is set first so every path below,
             // including the early returns, counts as loaded.
             _hasLoaded = true;
-            _loaded = Resolve();
+            _loadedLanguage = Resolve();
             // Cleared before reading so a failed load leaves no strings from the previous language
             // behind.
             _entries = null;
 
             // English needs no file: every T call already carries its English.
-            if (_loaded == ModLanguage.English)
+            if (_loadedLanguage == ModLanguage.English)
                 return;
 
             string folder = FolderPath();
             if (string.IsNullOrEmpty(folder))
                 return;
 
-            string file = Path.Combine(folder, FileNameFor(_loaded));
+            string file = Path.Combine(folder, FileNameFor(_loadedLanguage));
             if (!File.Exists(file))
             {
                 // Never silently: otherwise a missing file reads like a broken mod instead of a mod
@@ -313,7 +313,7 @@ namespace ObleDor
             {
                 // Strings missing from the file keep falling back per key in T.
                 _entries = FlatJson.Parse(File.ReadAllText(file, new UTF8Encoding(false)));
-                Logger.LogInfo($"Localization: loaded {_entries.Count} {_loaded} strings");
+                Logger.LogInfo($"Localization: loaded {_entries.Count} {_loadedLanguage} strings");
             }
             catch (Exception ex)
             {
@@ -378,7 +378,7 @@ namespace ObleDor
         /// <summary>
         /// English until the first load, so Current is sensible before anything is resolved.
         /// </summary>
-        private static ModLanguage _loaded = ModLanguage.English;
+        private static ModLanguage _loadedLanguage = ModLanguage.English;
     }
 
     // ---------------------------------------------------------------------

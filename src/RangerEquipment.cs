@@ -130,11 +130,11 @@ namespace ObleDor
             };
         }
 
-        private static RequirementConfig[] Reqs(params (string item,int amount,int recover)[] values)
+        private static RequirementConfig[] Reqs(params (string item,int amount,int perLevel)[] values)
         {
             RequirementConfig[] result=new RequirementConfig[values.Length];
             // Every requirement is created with recover set to true.
-            for (int i=0;i<values.Length;i++) result[i]=new RequirementConfig(values[i].item,values[i].amount,values[i].recover,true);
+            for (int i=0;i<values.Length;i++) result[i]=new RequirementConfig(values[i].item,values[i].amount,values[i].perLevel,true);
             return result;
         }
 

@@ -72,9 +72,9 @@ namespace ObleDor
         {
             // The overload is looked up by its exact parameter list; a missing method only logs,
             // so the rest of the add-on still loads.
-            var sa = AccessTools.Method(typeof(Humanoid), nameof(Humanoid.StartAttack), new[] { typeof(Character), typeof(bool) });
-            if (sa != null)
-                harmony.Patch(sa, prefix: new HarmonyMethod(typeof(ShapeshiftSystem), nameof(StartAttackPrefix)));
+            var startAttackMethod = AccessTools.Method(typeof(Humanoid), nameof(Humanoid.StartAttack), new[] { typeof(Character), typeof(bool) });
+            if (startAttackMethod != null)
+                harmony.Patch(startAttackMethod, prefix: new HarmonyMethod(typeof(ShapeshiftSystem), nameof(StartAttackPrefix)));
             else Jotunn.Logger.LogError("Humanoid.StartAttack not found: Raven combat restriction will not work.");
 
             var maxMethod = AccessTools.Method(typeof(Player), nameof(Player.GetMaxHealth));
@@ -84,9 +84,9 @@ namespace ObleDor
 
             // This patches the single-HitData overload; SummonPatches also patches
             // Character.Damage, and both prefixes run on the same call.
-            var dmg = AccessTools.Method(typeof(Character), nameof(Character.Damage), new[] { typeof(HitData) });
-            if (dmg != null)
-                harmony.Patch(dmg, prefix: new HarmonyMethod(typeof(ShapeshiftSystem), nameof(DamagePrefix)));
+            var damageMethod = AccessTools.Method(typeof(Character), nameof(Character.Damage), new[] { typeof(HitData) });
+            if (damageMethod != null)
+                harmony.Patch(damageMethod, prefix: new HarmonyMethod(typeof(ShapeshiftSystem), nameof(DamagePrefix)));
             else Jotunn.Logger.LogError("Character.Damage not found: Avatar of the Bear damage reduction will not work.");
         }
 

@@ -64,10 +64,10 @@ namespace ObleDor
             float designW = single ? 1780f : 920f;
             float designH = single ? 960f : (TreeV2.IsV2(cls) ? 780f : 700f);
             var canvas = GUIManager.CustomGUIFront.GetComponent<RectTransform>();
-            var sc = canvas != null ? canvas.rect.size : new Vector2(Screen.width, Screen.height);
-            if (sc.x <= 1f || sc.y <= 1f) sc = new Vector2(Screen.width, Screen.height);
-            float designPanelW = single ? sc.x : designW;
-            float designPanelH = single ? sc.y : designH;
+            var canvasSize = canvas != null ? canvas.rect.size : new Vector2(Screen.width, Screen.height);
+            if (canvasSize.x <= 1f || canvasSize.y <= 1f) canvasSize = new Vector2(Screen.width, Screen.height);
+            float designPanelW = single ? canvasSize.x : designW;
+            float designPanelH = single ? canvasSize.y : designH;
             _panel = GUIManager.Instance.CreateWoodpanel(GUIManager.CustomGUIFront.transform,
                 new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f),
                 Vector2.zero, designPanelW, designPanelH, false);
@@ -77,15 +77,15 @@ namespace ObleDor
                 // Draw from a fixed 1780x960 fullscreen design space, scaled
                 // uniformly to fit the screen.
                 float constellationFit = Mathf.Min(
-                    Mathf.Max(0.1f, (sc.x - 48f) / 1780f),
-                    Mathf.Max(0.1f, (sc.y - 76f) / 960f));
+                    Mathf.Max(0.1f, (canvasSize.x - 48f) / 1780f),
+                    Mathf.Max(0.1f, (canvasSize.y - 76f) / 960f));
                 CreateContentRoot(1780f, 960f, constellationFit);
             }
             else
             {
                 float designFit = Mathf.Min(
-                    Mathf.Max(0.1f, (sc.x - 32f) / designW),
-                    Mathf.Max(0.1f, (sc.y - 32f) / designH));
+                    Mathf.Max(0.1f, (canvasSize.x - 32f) / designW),
+                    Mathf.Max(0.1f, (canvasSize.y - 32f) / designH));
                 float scale = Mathf.Min(Mathf.Clamp(uiScale, 0.75f, 1.75f), designFit);
                 _panel.transform.localScale *= scale;
             }
@@ -825,11 +825,11 @@ namespace ObleDor
                     int planned = branch.PlannedSubNames?.Length ?? 0;
                     for (int m = 0; m < planned; m++)
                     {
-                        float sxx = SubX(b * 2 + m);
-                        DrawLink(tipPos, new Vector2(sxx, -314f), false);
+                        float plannedX = SubX(b * 2 + m);
+                        DrawLink(tipPos, new Vector2(plannedX, -314f), false);
                         AddLine($"<color=#777777>{branch.PlannedSubNames[m]}</color>  " +
                                 $"<color=#555555>{Loc.T("ui.talents.comingsoon", "coming soon")}</color>",
-                            -330f, 12, Color.white, height: 30f, width: 220f, x: sxx);
+                            -330f, 12, Color.white, height: 30f, width: 220f, x: plannedX);
                     }
                     continue;
                 }
@@ -1364,13 +1364,13 @@ namespace ObleDor
             outline.effectDistance = new Vector2(2f, -2f);
             outline.useGraphicAlpha = false;
 
-            var deep = new GameObject("inner", typeof(RectTransform));
-            deep.transform.SetParent(go.transform, false);
-            var inner = deep.GetComponent<RectTransform>();
+            var innerObject = new GameObject("inner", typeof(RectTransform));
+            innerObject.transform.SetParent(go.transform, false);
+            var inner = innerObject.GetComponent<RectTransform>();
             inner.anchorMin = inner.anchorMax = new Vector2(0.5f, 0.5f);
             inner.anchoredPosition = Vector2.zero;
             inner.sizeDelta = new Vector2(size - 6f, size - 6f);
-            var innerImg = deep.AddComponent<Image>();
+            var innerImg = innerObject.AddComponent<Image>();
             innerImg.color = new Color(0.13f, 0.11f, 0.08f, 0.98f);
             if (!hasColor) innerImg.sprite = CircleSprite();
             innerImg.raycastTarget = false;
@@ -1378,13 +1378,13 @@ namespace ObleDor
             var icon = GetNodeIcon(node.Icon);
             if (icon != null)
             {
-                var iconDeep = new GameObject("icon", typeof(RectTransform));
-                iconDeep.transform.SetParent(go.transform, false);
-                var iconRect = iconDeep.GetComponent<RectTransform>();
+                var iconObject = new GameObject("icon", typeof(RectTransform));
+                iconObject.transform.SetParent(go.transform, false);
+                var iconRect = iconObject.GetComponent<RectTransform>();
                 iconRect.anchorMin = iconRect.anchorMax = new Vector2(0.5f, 0.5f);
                 iconRect.anchoredPosition = Vector2.zero;
                 iconRect.sizeDelta = new Vector2(size - 12f, size - 12f);
-                var iconImg = iconDeep.AddComponent<Image>();
+                var iconImg = iconObject.AddComponent<Image>();
                 iconImg.sprite = icon;
                 iconImg.preserveAspect = true;
                 iconImg.color = (reachable || rank > 0) ? Color.white : new Color(0.4f, 0.4f, 0.4f, 0.9f);
