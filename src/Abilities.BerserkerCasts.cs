@@ -153,8 +153,7 @@ namespace ObleDor
                 // fall and dealing fall damage.
                 player.m_maxAirAltitude = player.transform.position.y;
                 first = false;
-                List<Character> hit = EnemiesAround(player.transform.position, 2.5f);
-                foreach (Character e in hit)
+                foreach (Character e in EnemiesAround(player.transform.position, 2.5f))
                 {
                     // HashSet.Add returns false for a character already hit, so each enemy takes
                     // the dash damage once per charge even if it stays in range.

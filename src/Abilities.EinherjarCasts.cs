@@ -39,8 +39,7 @@ namespace ObleDor
                 // comes only from the fixed upward 4.
                 d.y = 0f;
                 Vector3 dir = d.normalized;
-                Vector3 vel = dir * 18f + Vector3.up * 4f;
-                player.m_body.linearVelocity = vel;
+                player.m_body.linearVelocity = dir * 18f + Vector3.up * 4f;
                 // Setting the velocity and also moving the position makes the dash advance even if
                 // the velocity is damped. Each fixed step covers about 18 × fixedDeltaTime metres.
                 player.m_body.MovePosition(player.m_body.position + dir * 18f * Time.fixedDeltaTime);

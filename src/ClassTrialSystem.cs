@@ -83,8 +83,7 @@ namespace ObleDor
             // need a nonzero completion mask.
             if (ClassSystem.GetRealLevel(player) < spell.UnlockLevel) return false;
             if (spell.UnlockLevel < AscensionLevel) return true;
-            var m = CompletedMask(player);
-            return m != 0;
+            return CompletedMask(player) != 0;
         }
 
         public static string UnlockRequirement(Player player, SpellDef spell)

@@ -224,7 +224,7 @@ namespace ObleDor
         private static string ShortKeyName(KeyCode key)
         {
             // Digit keys show as their number, so the default binding reads "Shift+1".
-            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return ((int)(key - KeyCode.Alpha0)).ToString();
+            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return (key - KeyCode.Alpha0).ToString();
             switch (key)
             {
                 case KeyCode.LeftShift: case KeyCode.RightShift: return "Shift";

@@ -99,7 +99,7 @@ namespace ObleDor
         public static void Refresh()
         {
             // A fixed pick never follows Valheim, so there is nothing to compare.
-            if (ClassiPlugin.Language == null || (ModLanguage)ClassiPlugin.Language.Value != ModLanguage.Auto)
+            if (ClassiPlugin.Language == null || ClassiPlugin.Language.Value != ModLanguage.Auto)
                 return;
 
             // Both sides may be null while Valheim's localization is not up yet; two nulls compare
@@ -324,8 +324,8 @@ namespace ObleDor
 
         private static ModLanguage Resolve()
         {
-            // Without the setting bound yet, value 0 is used as the pick.
-            var pick = (ModLanguage)(ClassiPlugin.Language != null ? ClassiPlugin.Language.Value : 0);
+            // Without the setting bound yet, Auto is used as the pick.
+            var pick = ClassiPlugin.Language != null ? ClassiPlugin.Language.Value : ModLanguage.Auto;
             if (pick != ModLanguage.Auto)
             {
                 // Cleared so a later Refresh under Auto sees a change and reloads.

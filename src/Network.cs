@@ -23,7 +23,7 @@ namespace ObleDor
         public static void EnsureRegistered()
         {
             ZRoutedRpc rpc = ZRoutedRpc.instance;
-            if (rpc == null || (object)rpc == (object)_registeredFor)
+            if (rpc == null || rpc == _registeredFor)
             {
                 return;
             }

@@ -62,8 +62,8 @@ namespace ObleDor
 
         public static float DifficultyMult()
         {
-            // Before config binding the value falls back to 1, which takes the default ×1 branch.
-            switch ((ModDifficulty)(ClassiPlugin.Difficulty != null ? (int)ClassiPlugin.Difficulty.Value : 1))
+            // Before config binding the value falls back to Midgard, which takes the default ×1 branch.
+            switch (ClassiPlugin.Difficulty != null ? ClassiPlugin.Difficulty.Value : ModDifficulty.Midgard)
             {
                 case ModDifficulty.Saga: return 1.25f;      // relaxed journey
                 case ModDifficulty.Jotunheim: return 0.75f; // abilities assist your weapon instead of replacing it

@@ -404,8 +404,7 @@ namespace ObleDor
                 Object.Destroy(st.Model);
             States.Remove(player);
             WriteZdo(player, WildForm.None);
-            var sem = player.GetSEMan();
-            sem?.RemoveStatusEffect("SE_CDV_Forma".GetStableHashCode(), true);
+            player.GetSEMan()?.RemoveStatusEffect("SE_CDV_Forma".GetStableHashCode(), true);
             // Leaving Bear Form lowers max health, so current health is clamped to it; dead
             // players are skipped.
             if (!player.IsDead() && player.GetHealth() > player.GetMaxHealth())
@@ -442,8 +441,7 @@ namespace ObleDor
             // Remote mirroring needs a local player; the local player's own form is driven by
             // EnterForm and ExitForm.
             if (Player.m_localPlayer == null) return;
-            var all = Player.GetAllPlayers();
-            foreach (var p in all)
+            foreach (var p in Player.GetAllPlayers())
             {
                 if (p == null || p == Player.m_localPlayer) continue;
                 var nv = p.m_nview;

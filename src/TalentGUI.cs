@@ -1073,8 +1073,7 @@ namespace ObleDor
                 var load = conversion?.GetMethod("LoadImage",
                     System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public,
                     null, new[] { typeof(Texture2D), typeof(byte[]), typeof(bool) }, null);
-                bool loaded = load != null && load.Invoke(null, new object[] { texture, data, false }) is bool value && value;
-                return loaded;
+                return load != null && load.Invoke(null, new object[] { texture, data, false }) is bool value && value;
             }
             catch { return false; }
         }

@@ -397,8 +397,7 @@ namespace ObleDor
 
         private static bool HostileNearby(Player player)
         {
-            IEnumerable<Character> all = Character.GetAllCharacters();
-            foreach (Character candidate in all)
+            foreach (Character candidate in Character.GetAllCharacters())
             {
                 // Players, the dead, tamed creatures, mod minions and player-faction characters
                 // never count as hostile.

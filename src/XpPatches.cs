@@ -31,13 +31,13 @@ namespace ObleDor
             System.Collections.Generic.List<System.Reflection.MethodInfo> methods = AccessTools.GetDeclaredMethods(typeof(Character)).Where(m => m.Name == "OnDeath").ToList();
             if (methods.Count == 0)
             {
-                Jotunn.Logger.LogError((object)"Character.OnDeath not found: kill XP will not work.");
+                Jotunn.Logger.LogError("Character.OnDeath not found: kill XP will not work.");
                 return;
             }
 
             foreach (System.Reflection.MethodInfo method in methods)
             {
-                harmony.Patch((System.Reflection.MethodBase)method, prefix: new HarmonyMethod(typeof(XpPatches), "OnDeathPrefix"), postfix: new HarmonyMethod(typeof(XpPatches), "OnDeathPostfix"));
+                harmony.Patch(method, prefix: new HarmonyMethod(typeof(XpPatches), "OnDeathPrefix"), postfix: new HarmonyMethod(typeof(XpPatches), "OnDeathPostfix"));
             }
         }
 
