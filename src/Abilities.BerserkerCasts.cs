@@ -87,7 +87,7 @@ namespace ObleDor
             // The storm lasts 10 seconds in 0.9 second steps, so about 12 bolts at most; elapsed
             // counts steps rather than real time.
             float elapsed = 0f;
-            while (elapsed < 10f)
+            while (elapsed < EyeDuration)
             {
                 // Checked on every pass because the player can die or be removed during the 0.9
                 // second wait; stops the storm early instead of firing from a dead caster.

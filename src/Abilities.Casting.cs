@@ -326,7 +326,7 @@ namespace ObleDor
                 * TalentSystem.DamageMult(LP, "slash"));
         }
 
-        private static int SpearVolleyDamage(int lvl) => Progression.DmgInt(ThorBolts, lvl);
+        private static int SpearVolleyDamage(int lvl) => Progression.DmgInt(12, lvl);
 
         private static int SpearVolleyCount() => 5 + TalentSystem.Rank(LP, "la_volleycount");
 
@@ -567,7 +567,7 @@ namespace ObleDor
 
         private static int RaiseHordeCount() => 3 + TalentSystem.Rank(LP, "bl_hordeforce");
 
-        private static int BoneStormDamage(int lvl) => Progression.DmgInt(ThorBolts, lvl);
+        private static int BoneStormDamage(int lvl) => Progression.DmgInt(12, lvl);
 
         private static int BoneStormWaves() => 5;
 

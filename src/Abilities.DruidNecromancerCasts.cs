@@ -202,8 +202,8 @@ namespace ObleDor
             float zoneTime = TranquilityDuration();
             // The zone is created locally and also broadcast so other clients build the same zone
             // with the same radius, time and tick.
-            SanctuaryZone.CreateAt(src, radius, zoneTime, tick, 0);
-            Network.BroadcastGround(src, radius, zoneTime, tick, 0);
+            SanctuaryZone.CreateAt(src, radius, zoneTime, tick, SanctuaryZone.StyleHeal);
+            Network.BroadcastGround(src, radius, zoneTime, tick, SanctuaryZone.StyleHeal);
             Effects.TryPlayAt(src, "vfx_Potion_health_medium", "fx_summon_start");
             Effects.TryPlayAt(src, "sfx_offering");
         }

@@ -272,8 +272,8 @@ namespace ObleDor
             int tick = Mathf.RoundToInt(ThunderstormTick(level) * TalentSystem.Mult(player, "shr_stormforce", 1.5f) * TalentSystem.DamageMult(player, "lightning"));
             // The zone is created locally and broadcast with the same arguments, so that this
             // client and others each get the zone.
-            SanctuaryZone.CreateAt(center, radius, duration, tick, 4);
-            Network.BroadcastGround(center, radius, duration, tick, 4);
+            SanctuaryZone.CreateAt(center, radius, duration, tick, SanctuaryZone.StyleLightning);
+            Network.BroadcastGround(center, radius, duration, tick, SanctuaryZone.StyleLightning);
             Effects.TryPlayAt(center, 10f, "vfx_lightningstaff_fire");
         }
         

@@ -139,8 +139,8 @@ public static partial class Abilities
 		Vector3 position = player.transform.position;
 		// The dome is broadcast to others and also created here, presumably because a broadcast
 		// does not echo back to the sender.
-		Network.BroadcastDome(position, radius, duration, 1);
-		CreateDomeAt(player, position, radius, duration, 1);
+		Network.BroadcastDome(position, radius, duration, DomeStyleGuardian);
+		CreateDomeAt(player, position, radius, duration, DomeStyleGuardian);
 		int mendRank = TalentSystem.Rank(player, "blw_mendingwall");
 		if (mendRank > 0)
 		{
@@ -605,10 +605,10 @@ public static partial class Abilities
 		if (GuardianOffense(player))
 		{
 			int poison = AdjBloomPoison(level);
-			// The extra argument 1 marks the ground as a poison zone. The heal branch leaves it
-			// out, so it creates a healing zone.
-			Network.BroadcastGround(center, radius, duration, poison, 1);
-			SanctuaryZone.CreateAt(center, radius, duration, poison, 1);
+			// The extra StylePoison argument marks the ground as a poison zone. The heal branch
+			// leaves it out, so it creates a healing zone.
+			Network.BroadcastGround(center, radius, duration, poison, SanctuaryZone.StylePoison);
+			SanctuaryZone.CreateAt(center, radius, duration, poison, SanctuaryZone.StylePoison);
 		}
 		else
 		{

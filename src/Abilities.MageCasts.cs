@@ -28,7 +28,7 @@ namespace ObleDor
             Vector3 center = player.transform.position;
             // The dome is sent to peers first and then built locally, because CreateDomeAt builds
             // it only on this client.
-            Network.BroadcastDome(center, radius, duration, 0);
+            Network.BroadcastDome(center, radius, duration, DomeStyleMage);
             CreateDomeAt(player, center, radius, duration);
             Effects.TryPlayAt(center, 4f, "fx_StaffShield_Hit");
         }
@@ -38,11 +38,11 @@ namespace ObleDor
         /// burst.  Local only: the cast path also ships it to co-op peers.
         /// </summary>
         public static void CreateDomeAt(Player localPlayer, Vector3 center,
-                                        float radius, float duration, int style = 0)
+                                        float radius, float duration, int style = DomeStyleMage)
         {
             // style: 0 = Rune cast — soft blue shell
             //        1 = Shield rune scroll — warm gold shell
-            Color rim  = style == 1 ? new Color(1f, 0.85f, 0.45f, 0.16f)
+            Color rim  = style == DomeStyleGuardian ? new Color(1f, 0.85f, 0.45f, 0.16f)
                                     : new Color(0.45f, 0.75f, 1f, 0.16f);
 
             var go = new GameObject("cdv_rune_dome");
@@ -52,7 +52,7 @@ namespace ObleDor
             dome.Radius = radius;
             // EndTime is absolute game time, e.g. a cast at 100 s with a duration of 12 gives 112.
             dome.EndTime = Time.time + duration;
-            dome.ShieldEffectName = style == 1 ? "SE_CDV_Muro" : "SE_CDV_Scudo";
+            dome.ShieldEffectName = style == DomeStyleGuardian ? "SE_CDV_Muro" : "SE_CDV_Scudo";
 
             // The stock staff-shield burst at the dome's heart, stripped of its scripts.
             var burstFx = Effects.FindPrefab("vfx_StaffShield");
@@ -326,8 +326,8 @@ namespace ObleDor
                 * TalentSystem.DamageMult(player, "fire");
             // Local zone and network broadcast use the same values, so every client sees the same
             // field; type 2 is shared with the broadcast.
-            SanctuaryZone.CreateAt(center, radius, duration, damage, 2);
-            Network.BroadcastGround(center, radius, duration, damage, 2);
+            SanctuaryZone.CreateAt(center, radius, duration, damage, SanctuaryZone.StyleFire);
+            Network.BroadcastGround(center, radius, duration, damage, SanctuaryZone.StyleFire);
             Effects.TryPlayAt(center, "sfx_imp_fireball_launch");
 
             // Ember pact talent: a one-off local burst-heal for every living
@@ -455,7 +455,7 @@ namespace ObleDor
             float radius = BlizzardRadius();
             // Eight ticks at one second each make an eight-second storm; the frost nova shows on
             // every second tick.
-            for (int tick = 0; tick < 8; tick++)
+            for (int tick = 0; tick < BlizzardWaves; tick++)
             {
                 if (player == null || player.IsDead()) yield break;
                 DamageEnemiesAround(player, center, radius, (HitData hit) =>
@@ -473,7 +473,7 @@ namespace ObleDor
                 * (TalentSystem.Has(player, "cry_zero") ? 1.25f : 1f);
             // The cry_zero talent doubles the push force from 120 to 240 and adds 25% damage.
             float pushForce = TalentSystem.Has(player, "cry_zero") ? 240f : 120f;
-            int hit = DamageEnemiesAround(player, player.transform.position, 10f,
+            int hit = DamageEnemiesAround(player, player.transform.position, AbsoluteZeroRadius,
                 (HitData hitData) => { hitData.m_damage.m_frost = AbsoluteZeroDamage(level) * dmgMult; },
                 pushForce, new[] { "fx_iceshard_hit" });
             Effects.TryPlayAtScaled(player.transform.position, 1.25f, 20f, "fx_fenring_icenova");
@@ -500,8 +500,8 @@ namespace ObleDor
             float damage = GraspTickDamage(level)
                 * TalentSystem.Mult(player, "fw_graspforce", 1.5f)
                 * TalentSystem.DamageMult(player, "frost");
-            SanctuaryZone.CreateAt(center, radius, 8f, damage, 3);
-            Network.BroadcastGround(center, radius, 8f, damage, 3);
+            SanctuaryZone.CreateAt(center, radius, GraspDuration, damage, SanctuaryZone.StyleFrost);
+            Network.BroadcastGround(center, radius, GraspDuration, damage, SanctuaryZone.StyleFrost);
             Effects.TryPlayAt(center, "fx_iceshard_launch");
         }
 
@@ -511,7 +511,7 @@ namespace ObleDor
             Vector3 c = player.transform.position;
             float radius = FimbulRadius();
             // THE GREAT WINTER broadcasts like the dome and grasp.
-            Network.BroadcastDome(c, radius, 20f, 0);
+            Network.BroadcastDome(c, radius, 20f, DomeStyleMage);
             CreateDomeAt(player, c, radius, 20f);
             // The fimbul-force talent: the opening blast hits harder.
             int got = DamageEnemiesAround(player, c, radius, (HitData hit) =>
@@ -580,10 +580,10 @@ namespace ObleDor
             float damage = FieldTickDamage(level)
                 * TalentSystem.Mult(player, "st_fieldforce", 1.5f)
                 * TalentSystem.DamageMult(player, "lightning");
-            SanctuaryZone.CreateAt(center, radius, FieldDuration(), damage, 4);
+            SanctuaryZone.CreateAt(center, radius, FieldDuration(), damage, SanctuaryZone.StyleLightning);
             // The local zone and the broadcast each read FieldDuration.
             Network.BroadcastGround(center, radius, FieldDuration(),
-                damage, 4);
+                damage, SanctuaryZone.StyleLightning);
             Effects.TryPlayAt(center, "vfx_lightningstaff_fire");
         }
 

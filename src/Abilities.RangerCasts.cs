@@ -217,7 +217,7 @@ namespace ObleDor
 
         static void CastArrowRain(Player player, int level)
         {
-            ClassiPlugin.Instance.StartCoroutine(RangerRain(player, level, ThorBolts, ThorBolts, "vm", "b", 6f, .12f));
+            ClassiPlugin.Instance.StartCoroutine(RangerRain(player, level, 12, 12, "vm", "b", 6f, .12f));
         }
 
         static void CastSuppressingVolley(Player player, int level)

@@ -191,8 +191,8 @@ namespace ObleDor
             float d = PandemicTickDamage(level) * TalentSystem.Mult(player, "pes_panforce", 1.4f) * TalentSystem.DamageMult(player, "poison");
             // The zone is created locally and also broadcast over the network, so both the caster
             // and other clients have it.
-            SanctuaryZone.CreateAt(c, r, dur, d, 1);
-            Network.BroadcastGround(c, r, dur, d, 1);
+            SanctuaryZone.CreateAt(c, r, dur, d, SanctuaryZone.StylePoison);
+            Network.BroadcastGround(c, r, dur, d, SanctuaryZone.StylePoison);
             Effects.TryPlayAt(c, 10f, "fx_Bonemass_aoe_start");
         }
 

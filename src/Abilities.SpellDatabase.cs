@@ -65,8 +65,8 @@ namespace ObleDor
                 new SpellDef { Name = "Legion of Cinders", UnlockLevel = 45, Cooldown = 90f, StaminaCost = 80f, IconItem = "SurtlingCore", CastTime = 2f,
                     CastAction = CastLegionOfCinders, Describe = lvl => Loc.F("spell.legion_of_cinders.desc", "{0} fire imps burst from the earth for {1:0} s", LegionCount(), LegionLifetime()) },
             };
-            // The Blizzard description passes a fixed 8 for its duration, so the text shows 8 s no
-            // matter what the cast handler does.
+            // The Blizzard description shows BlizzardWaves, the count of its one-second waves, as
+            // its duration.
             CryomancerSpells = new[]
             {
                 MageIceShardsBase,
@@ -75,11 +75,11 @@ namespace ObleDor
                 new SpellDef { Name = "Glacial Spike", UnlockLevel = 20, Cooldown = 8f, StaminaCost = 30f, IconItem = "Crystal",
                     CastAction = CastGlacialSpike, Describe = lvl => Loc.F("spell.glacial_spike.desc", "A massive spear of ice ({0} damage)", AdjGlacialSpikeDamage(lvl)) },
                 new SpellDef { Name = "Blizzard", UnlockLevel = 35, Cooldown = 25f, StaminaCost = 55f, IconItem = "FreezeGland", CastTime = 1.5f,
-                    CastAction = CastBlizzard, Describe = lvl => Loc.F("spell.blizzard.desc", "A blizzard rages ahead for {0} s ({1} frost/s, {2:0} m)", 8, AdjBlizzardTick(lvl), BlizzardRadius()) },
+                    CastAction = CastBlizzard, Describe = lvl => Loc.F("spell.blizzard.desc", "A blizzard rages ahead for {0} s ({1} frost/s, {2:0} m)", BlizzardWaves, AdjBlizzardTick(lvl), BlizzardRadius()) },
                 new SpellDef { Name = "Absolute Zero", UnlockLevel = 45, Cooldown = 60f, StaminaCost = 80f, IconItem = "TrophyDragonQueen", CastTime = 2.5f,
-                    CastAction = CastAbsoluteZero, Describe = lvl => Loc.F("spell.absolute_zero.desc", "Winter itself erupts around you ({0} damage, {1:0} m)", AdjAbsoluteZeroDamage(lvl), 10f) },
+                    CastAction = CastAbsoluteZero, Describe = lvl => Loc.F("spell.absolute_zero.desc", "Winter itself erupts around you ({0} damage, {1:0} m)", AdjAbsoluteZeroDamage(lvl), AbsoluteZeroRadius) },
             };
-            // Winter's Grasp shows a fixed 8 s, and the Fimbulwinter format string has a literal
+            // Winter's Grasp shows GraspDuration, and the Fimbulwinter format string has a literal
             // "20 s" written into it. Neither comes from a helper.
             FrostwardenSpells = new[]
             {
@@ -89,7 +89,7 @@ namespace ObleDor
                 new SpellDef { Name = "Frost Armor", UnlockLevel = 20, Cooldown = 30f, StaminaCost = 30f, IconItem = "ArmorWolfChest",
                     CastAction = CastFrostArmor, Describe = lvl => Loc.F("spell.frost_armor.desc", "A shell of living ice armors you for {0:0} s", FrostArmorDuration()) + (TalentSystem.Has(LP, "fw_chillguard") ? " and bites attackers" : "") },
                 new SpellDef { Name = "Winter's Grasp", UnlockLevel = 35, Cooldown = 20f, StaminaCost = 40f, IconItem = "FreezeGland",
-                    CastAction = CastWintersGrasp, Describe = lvl => Loc.F("spell.winter_s_grasp.desc", "Freezes the ground ahead ({0:0} m, {1:0} s, {2} frost/s)", GraspRadius(), 8f, AdjGraspTick(lvl)) },
+                    CastAction = CastWintersGrasp, Describe = lvl => Loc.F("spell.winter_s_grasp.desc", "Freezes the ground ahead ({0:0} m, {1:0} s, {2} frost/s)", GraspRadius(), GraspDuration, AdjGraspTick(lvl)) },
                 new SpellDef { Name = "Fimbulwinter", UnlockLevel = 45, Cooldown = 90f, StaminaCost = 80f, IconItem = "TrophySGolem", CastTime = 2.5f,
                     CastAction = CastFimbulwinter, Describe = lvl => Loc.F("spell.fimbulwinter.desc", "The great winter: a vast dome ({0:0} m, 20 s) and a killing frost ({1} damage)", FimbulRadius(), AdjFimbulBlastDamage(lvl)) },
             };
@@ -107,7 +107,7 @@ namespace ObleDor
                 new SpellDef { Name = "Wrath of Thor", UnlockLevel = 45, Cooldown = 60f, StaminaCost = 80f, IconItem = "SledgeStagbreaker", CastTime = 2.5f,
                     CastAction = CastWrathOfThor, Describe = lvl => Loc.F("spell.wrath_of_thor.desc", "{0} godly bolts hammer everything around you ({1} damage each)", ThorBolts, AdjThorBoltDamage(lvl)) },
             };
-            // Eye of the Storm shows a fixed 10 s duration; only its radius and damage come from
+            // Eye of the Storm shows EyeDuration; only its radius and damage come from
             // helpers.
             TempestSpells = new[]
             {
@@ -119,7 +119,7 @@ namespace ObleDor
                 new SpellDef { Name = "Ball Lightning", UnlockLevel = 35, Cooldown = 20f, StaminaCost = 45f, IconItem = "Thunderstone",
                     CastAction = CastBallLightning, Describe = lvl => Loc.F("spell.ball_lightning.desc", "A roaming orb of lightning ({0:0} s, {1} lightning per zap)", BallDuration(), AdjBallTick(lvl)) },
                 new SpellDef { Name = "Eye of the Storm", UnlockLevel = 45, Cooldown = 60f, StaminaCost = 80f, IconItem = "TrophyEikthyr", CastTime = 2f,
-                    CastAction = CastEyeOfTheStorm, Describe = lvl => Loc.F("spell.eye_of_the_storm.desc", "The storm follows YOU for {0:0} s, smiting foes within {1:0} m ({2} damage)", 10f, EyeRadius(), AdjEyeBoltDamage(lvl)) },
+                    CastAction = CastEyeOfTheStorm, Describe = lvl => Loc.F("spell.eye_of_the_storm.desc", "The storm follows YOU for {0:0} s, smiting foes within {1:0} m ({2} damage)", EyeDuration, EyeRadius(), AdjEyeBoltDamage(lvl)) },
             };
 
             // ---- Berserker roster: three weapons, three school chords ----
@@ -407,7 +407,7 @@ namespace ObleDor
             DruidRavenForm = new SpellDef { Name = "Raven Form", UnlockLevel = 1, Cooldown = 3f,
                 StaminaCost = 10f, IconItem = "Feathers",
                 CastAction = CastRavenForm,
-                Describe = lvl => Loc.F("spell.raven_form.desc", "Take raven shape and fly from the ground (Jump/Space rise, Crouch/Ctrl dive; {0:0}/s stamina, {1:0}/s while encumbered). Cannot attack; cast again to land.", 4f, 8f) };
+                Describe = lvl => Loc.F("spell.raven_form.desc", "Take raven shape and fly from the ground (Jump/Space rise, Crouch/Ctrl dive; {0:0}/s stamina, {1:0}/s while encumbered). Cannot attack; cast again to land.", ShapeshiftSystem.RavenStaminaPerSecond, ShapeshiftSystem.RavenStaminaPerSecond * ShapeshiftSystem.RavenEncumberedStaminaMultiplier) };
             // Forest Blessing, Regrowth and several later Druid spells read the same
             // BlessingRadius() helper, so changing it moves every one of those displayed radii at
             // once.
@@ -956,15 +956,13 @@ namespace ObleDor
                 RangerSpell("Ghost Trail", 60, 52f, 44f, "TrophyHare", 0f,
                     lvl => Loc.F("spell.ghost_trail.desc", "Become a streak of wind and fire seven arrows ({0} each)", RangerDamage(18, lvl)), CastGhostTrail)
             };
-            // Arrow Rain passes ThorBolts as the damage figure for RangerDamage, where every other
-            // Ranger spell passes an integer literal.
             VolleyMasterSpells = new[]
             {
                 RangerEvasiveShot,
                 RangerSpell("Split Shot", 10, 12f, 20f, "ArrowBronze", 0f,
                     lvl => Loc.F("spell.split_shot.desc", "Loose five arrows in a wide fan ({0} each)", RangerDamage(10, lvl)), CastSplitShot),
                 RangerSpell("Arrow Rain", 20, 25f, 28f, "BowDraugrFang", 0f,
-                    lvl => Loc.F("spell.arrow_rain.desc", "Twelve arrows rain over the target ground ({0} each)", RangerDamage(ThorBolts, lvl)), CastArrowRain),
+                    lvl => Loc.F("spell.arrow_rain.desc", "Twelve arrows rain over the target ground ({0} each)", RangerDamage(12, lvl)), CastArrowRain),
                 RangerSpell("Suppressing Volley", 40, 36f, 38f, "ArrowCarapace", 0f,
                     lvl => Loc.F("spell.suppressing_volley.desc", "Three ordered waves pin down a wide area ({0} per wave)", RangerDamage(18, lvl)), CastSuppressingVolley),
                 RangerSpell("Skyfall Barrage", 60, 60f, 52f, "TrophyGjall", 1.2f,

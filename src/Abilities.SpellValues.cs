@@ -394,7 +394,7 @@ namespace ObleDor
 
         private static int DrainDamage(int lvl)
         {
-            return Progression.DmgInt(ThorBolts, lvl);
+            return Progression.DmgInt(12, lvl);
         }
 
         private static int DrainHeal(int lvl)
@@ -876,7 +876,7 @@ namespace ObleDor
 
         private static int CleaveDamage(int lvl)
         {
-            return Progression.DmgInt(ThorBolts, lvl);
+            return Progression.DmgInt(12, lvl);
         }
 
         private static float CleaveRadius()

@@ -628,7 +628,7 @@ namespace ObleDor
                 Light glow = pillar.AddComponent<Light>();
                 glow.type = LightType.Point;
                 glow.color = TrialColor(cls);
-                glow.range = VictoryGrace;
+                glow.range = 10f;
                 glow.intensity = 1.4f;
                 glow.shadows = LightShadows.None;
             }

@@ -94,10 +94,10 @@ namespace ObleDor
             WorldDaysPerLevel = Config.Bind("Experience", "WorldDaysPerLevel", 5,
                 new ConfigDescription("World days required to unlock each additional class level when LevelGate=WorldAge.",
                     new AcceptableValueRange<int>(1, 100), new ConfigurationManagerAttributes { IsAdminOnly = true }));
-            TalentResetCost = Config.Bind("Costs", "TalentResetCost", 100,
+            TalentResetCost = Config.Bind("Costs", "TalentResetCost", TalentSystem.DefaultRespecCostCoins,
                 new ConfigDescription("Coins required to reset all learned talent ranks while keeping the current path. Set to 0 to make talent resets free. Server-enforced in multiplayer.",
                     new AcceptableValueRange<int>(0, 100000), new ConfigurationManagerAttributes { IsAdminOnly = true }));
-            ChangePathCost = Config.Bind("Costs", "ChangePathCost", 200,
+            ChangePathCost = Config.Bind("Costs", "ChangePathCost", SpecSystem.DefaultChangeCostCoins,
                 new ConfigDescription("Coins required to clear the current branch and sub-class choices. Set to 0 to make path changes free. Server-enforced in multiplayer.",
                     new AcceptableValueRange<int>(0, 100000), new ConfigurationManagerAttributes { IsAdminOnly = true }));
             TalentUiScale = Config.Bind("Accessibility", "TalentUiScale", 1.0f,

@@ -234,7 +234,7 @@ namespace ObleDor
             Abilities.CreateDomeAt(Player.m_localPlayer, position, radius, duration, style);
         }
 
-        public static void BroadcastGround(Vector3 position, float radius, float duration, float amountPerTick, int style = 0)
+        public static void BroadcastGround(Vector3 position, float radius, float duration, float amountPerTick, int style = SanctuaryZone.StyleHeal)
         {
             if (!CanSend)
             {

@@ -125,7 +125,7 @@ namespace ObleDor
                 AddLine(synergy, -122f, 11, new Color(0.9f, 0.9f, 0.9f),
                     height: 24f, width: 860f);
 
-            for (int tier = 0; tier < 8; tier++)
+            for (int tier = 0; tier < TalentSystem.Tiers; tier++)
             {
                 float y = -156f - tier * 58f;
                 bool open = tier < unlocked;
@@ -394,13 +394,13 @@ namespace ObleDor
                     foreach (var parent in VisualParents(branch.Tree, node))
                     {
                         bool parentOwned = TreeV2.StoredRank(player, parent.Id) > 0
-                            && !(spent < node.Row * 3);
+                            && !(spent < node.Row * TreeV2.BranchGatePerRow);
                         DrawLink(FullBranchNodePos(hub, parent), FullBranchNodePos(hub, node), parentOwned);
                     }
                 foreach (var node in branch.Tree)
                 {
                     int rank = TreeV2.StoredRank(player, node.Id);
-                    bool reach = spent >= node.Row * 3
+                    bool reach = spent >= node.Row * TreeV2.BranchGatePerRow
                         && (string.IsNullOrEmpty(node.Requires) || TreeV2.StoredRank(player, node.Requires) > 0);
                     DrawNodeAt(FullBranchNodePos(hub, node), node, rank, reach, SingleNode);
                     if (node.Id == _v2Selected) { selectedNode = node; activeTree = branch.Tree; activeIsBranch = true; selectedOwned = true; }
@@ -467,13 +467,13 @@ namespace ObleDor
                         foreach (var parent in VisualParents(sub.Tree, node))
                         {
                             bool parentOwned = TreeV2.StoredRank(player, parent.Id) > 0
-                                && !(spentSub < node.Row * 4);
+                                && !(spentSub < node.Row * TreeV2.SubGatePerRow);
                             DrawLink(FullSubNodePos(stageRoot, parent, sub.Tree), FullSubNodePos(stageRoot, node, sub.Tree), parentOwned);
                         }
                     foreach (var node in sub.Tree)
                     {
                         int rank = TreeV2.StoredRank(player, node.Id);
-                        bool reach = spentSub >= node.Row * 4
+                        bool reach = spentSub >= node.Row * TreeV2.SubGatePerRow
                             && (string.IsNullOrEmpty(node.Requires) || TreeV2.StoredRank(player, node.Requires) > 0);
                         DrawNodeAt(FullSubNodePos(stageRoot, node, sub.Tree), node, rank, reach, SingleNode);
                         if (node.Id == _v2Selected) { selectedNode = node; activeTree = sub.Tree; activeIsBranch = false; selectedOwned = true; }
@@ -561,7 +561,7 @@ namespace ObleDor
             {
                 AddLine(ControllerSupport.ShowControllerLabels
                     ? Loc.T("ui.talents.hint.pad", "D-pad/stick: select a talent. A: spend one point.")
-                    : Loc.F("ui.talents.hint.constellation", "Choose a constellation or click a talent for details. Branch rows unlock every {0} points, calling rows every {1}.", 3, 4),
+                    : Loc.F("ui.talents.hint.constellation", "Choose a constellation or click a talent for details. Branch rows unlock every {0} points, calling rows every {1}.", TreeV2.BranchGatePerRow, TreeV2.SubGatePerRow),
                     SingleDetailY, 12, new Color(0.75f, 0.78f, 0.82f), height: 24f, width: 1500f);
             }
 
@@ -787,13 +787,13 @@ namespace ObleDor
                     foreach (var parent in VisualParents(branch.Tree, node))
                     {
                         bool parentOwned = yours && TreeV2.StoredRank(player, parent.Id) > 0
-                                           && !(spent < node.Row * 3);
+                                           && !(spent < node.Row * TreeV2.BranchGatePerRow);
                         DrawLink(BranchNodePos(b, parent), BranchNodePos(b, node), parentOwned);
                     }
                 foreach (var node in branch.Tree)
                 {
                     int rank = TreeV2.StoredRank(player, node.Id);
-                    bool reach = yours && spent >= node.Row * 3
+                    bool reach = yours && spent >= node.Row * TreeV2.BranchGatePerRow
                         && (string.IsNullOrEmpty(node.Requires) || TreeV2.StoredRank(player, node.Requires) > 0);
                     DrawNodeAt(BranchNodePos(b, node), node, rank, reach, SingleNode);
                     if (node.Id == _v2Selected)
@@ -868,13 +868,13 @@ namespace ObleDor
                         foreach (var parent in VisualParents(sub.Tree, node))
                         {
                             bool parentOwned = thisSub && TreeV2.StoredRank(player, parent.Id) > 0
-                                               && !(spentSub < node.Row * 4);
+                                               && !(spentSub < node.Row * TreeV2.SubGatePerRow);
                             DrawLink(SubNodePos(subGlobal, parent, sub.Tree), SubNodePos(subGlobal, node, sub.Tree), parentOwned);
                         }
                     foreach (var node in sub.Tree)
                     {
                         int rank = TreeV2.StoredRank(player, node.Id);
-                        bool reach = thisSub && spentSub >= node.Row * 4
+                        bool reach = thisSub && spentSub >= node.Row * TreeV2.SubGatePerRow
                             && (string.IsNullOrEmpty(node.Requires) || TreeV2.StoredRank(player, node.Requires) > 0);
                         DrawNodeAt(SubNodePos(subGlobal, node, sub.Tree), node, rank, reach, SingleNode);
                         if (node.Id == _v2Selected)
@@ -959,7 +959,7 @@ namespace ObleDor
             {
                 AddLine(ControllerSupport.ShowControllerLabels
                     ? Loc.T("ui.talents.hint.pad", "D-pad/stick: select a talent. A: spend one point.")
-                    : Loc.F("ui.talents.hint.rows", "Click a talent for details. Branch rows unlock every {0} points spent, calling rows every {1}.", 3, 4),
+                    : Loc.F("ui.talents.hint.rows", "Click a talent for details. Branch rows unlock every {0} points spent, calling rows every {1}.", TreeV2.BranchGatePerRow, TreeV2.SubGatePerRow),
                     SingleDetailY, 12, new Color(0.75f, 0.75f, 0.75f), height: 24f, width: 1500f);
             }
 
@@ -1292,7 +1292,7 @@ namespace ObleDor
         {
             if (_circleSprite != null) return _circleSprite;
             var tex = new Texture2D(64, 64, TextureFormat.RGBA32, false);
-            float c = 63f / 2f, r = PreviewNode;
+            float c = 63f / 2f, r = 31f;
             for (int y = 0; y < 64; y++)
                 for (int x = 0; x < 64; x++)
                 {

@@ -26,7 +26,7 @@ namespace ObleDor
         private const float SafeRadius = 26f;
         private const int DummyCount = 3;
         /// <summary>
-        /// RefreshDummies restores this value whenever health falls below 60000.004, so a dummy can
+        /// RefreshDummies restores this value whenever health falls below 60% of it, so a dummy can
         /// lose roughly 40% before it is topped up again.
         /// </summary>
         private const float DummyHealth = 100000f;
@@ -521,7 +521,7 @@ namespace ObleDor
                 if (view != null && view.IsValid() && !view.IsOwner()) view.ClaimOwnership();
                 // AOE splash and adjacent props can still reduce a dummy
                 // without targeting it. Keep the training duel infinite.
-                if (ch.GetHealth() < 60000.004f) ch.SetHealth(DummyHealth);
+                if (ch.GetHealth() < DummyHealth * 0.6f) ch.SetHealth(DummyHealth);
                 Neutralize(dummy);
             }
         }
