@@ -702,7 +702,7 @@ namespace ObleDor
                 : Mathf.Clamp(ClassSystem.GetLevel(player) / 10, 0, Tiers);
             // Spec tiers only open once a spec is chosen.
             if (tier > 1 && SpecSystem.HasSpecs(ClassSystem.GetClass(player))
-                && SpecSystem.GetSpec(player) == ClassSpec.Classic)
+                && SpecSystem.GetSpec(player) == ClassSpec.None)
                 return 1;
             // The tier count doubles as the number of points earned, since each tier grants one
             // point.
